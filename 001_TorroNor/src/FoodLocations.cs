@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members; constructing it has no effect.
+/// </summary>
+public class FoodLocations
+{
+	public FoodLocations()
+	{
+	}
+}

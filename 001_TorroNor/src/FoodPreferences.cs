@@ -1,0 +1,13 @@
+using UnityEngine;
+using LegoFrontendCommunication;
+
+/// <summary>
+/// Has no members; likes are looked up in GameDataFacade.LikesFood.
+/// </summary>
+public class FoodPreferences
+{
+
+	public FoodPreferences()
+	{
+	}
+}
