@@ -1,5 +1,4 @@
 using UnityEngine;
-using LegoFrontendCommunication;
 
 /// <summary>
 /// Has no members; likes are looked up in GameDataFacade.LikesFood.

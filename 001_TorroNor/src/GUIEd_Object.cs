@@ -2,7 +2,6 @@ using UnityEngine;
 using System.IO;
 using System.Xml.Linq;
 using TorroNor;
-using uei;
 
 [ExecuteInEditMode]
 public class GUIEd_Object : MonoBehaviour
@@ -81,9 +80,9 @@ public class GUIEd_Object : MonoBehaviour
 	private string _textid = string.Empty;	
 	public float textscale = 1f;
 	private float _textscale = 1f;
-	public GUIObjectTextData.Alignment textalign = GUIObjectTextData.Alignment.CENTER;
+	public GUIObjectTextData.Alignment textalign = GUIObjectTextData.Alignment.CENTRE;
 	private string _textalign = string.Empty;	
-	public GUIObjectTextData.Anchor textanchor = GUIObjectTextData.Anchor.MIDDLE;
+	public GUIObjectTextData.Anchor textanchor = GUIObjectTextData.Anchor.CENTRE;
 	private string _textanchor = string.Empty;	
 	public GUIObjectTextData.Fitting textfitting = GUIObjectTextData.Fitting.FIT_SMALLER;
 	private string _textfitting = string.Empty;	

@@ -2,7 +2,6 @@ using System;
 using TorroNor;
 using System.Collections.Generic;
 using System.Xml;
-using LegoFrontendCommunication;
 
 /// <summary>
 /// Game data node holding pet, task and accessory statistics, the random pet order, coins, and the

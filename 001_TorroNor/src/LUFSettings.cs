@@ -1,6 +1,4 @@
 using UnityEngine;
-using LUFAPI.date;
-using LUFAPI.location;
 using System;
 
 /// <summary>

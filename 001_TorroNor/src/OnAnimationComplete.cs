@@ -1,0 +1,2 @@
+// The framework's callback for a game item's finished animation.
+public delegate void OnAnimationComplete();

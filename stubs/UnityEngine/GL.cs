@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.GL: immediate-mode drawing calls are accepted and draw nothing.
+namespace UnityEngine {
+	public static class GL {
+		public const int LINES = 1;
+
+		public static void PushMatrix() {}
+		public static void PopMatrix() {}
+		public static void LoadOrtho() {}
+		public static void Begin(int mode) {}
+		public static void End() {}
+		public static void Color(Color c) {}
+		public static void Vertex(Vector3 v) {}
+	}
+}

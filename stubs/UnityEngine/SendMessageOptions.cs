@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.SendMessageOptions: whether SendMessage needs a receiver.
+namespace UnityEngine {
+	public enum SendMessageOptions {
+		RequireReceiver = 0,
+		DontRequireReceiver = 1
+	}
+}

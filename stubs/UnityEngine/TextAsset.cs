@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.TextAsset: the text of a file loaded through Resources.
+namespace UnityEngine {
+	public sealed class TextAsset : Object {
+		internal byte[] data;
+
+		internal TextAsset(string name, byte[] data) {
+			this.name = name;
+			this.data = data;
+		}
+
+		public string text { get { return WWW.Decode(data); } }
+		public byte[] bytes { get { return data; } }
+	}
+}
