@@ -41,7 +41,7 @@ namespace TorroNor
 					nodeValue = new NeuronValue(this, text);
 				}
 			}
-			if(parent != null && (parameters == null || parameters.getCreationMode() != CreationMode.NO_ADD)) {
+			if(parent != null) {
 				parent.attach(this);
 			}
 			if(reader != null) {
@@ -55,7 +55,7 @@ namespace TorroNor
 		{
 			List<KeyValuePair<string, string>> attributes = new List<KeyValuePair<string, string>>();
 			for(bool more = reader.MoveToFirstAttribute(); more; more = reader.MoveToNextAttribute()) {
-				if(reader.Name != "name" && !reader.Name.StartsWith("xmlns")) {
+				if(reader.Name != "name") {
 					attributes.Add(new KeyValuePair<string, string>(reader.Name, reader.Value));
 				}
 			}
@@ -263,7 +263,7 @@ namespace TorroNor
 				}
 			}
 			foreach(string segment in path.Split('/')) {
-				if(segment.Length == 0 || segment == ".") {
+				if(segment.Length == 0) {
 					continue;
 				}
 				Neuron next = segment == ".." ? n.parent : n.getChild(segment, create);
@@ -417,25 +417,19 @@ namespace TorroNor
 		// Sets a missing child to the default (raising onChange), then returns the child.
 		public Neuron VerifyProperty(string name, bool defaultValue)
 		{
-			if(tryGetChild(name) == null) {
-				setValue(name, defaultValue);
-			}
+			if(tryGetChild(name) == null) setValue(name, defaultValue);
 			return tryGetChild(name);
 		}
 
 		public Neuron VerifyProperty(string name, double defaultValue)
 		{
-			if(tryGetChild(name) == null) {
-				setValue(name, defaultValue);
-			}
+			if(tryGetChild(name) == null) setValue(name, defaultValue);
 			return tryGetChild(name);
 		}
 
 		public Neuron VerifyProperty(string name, string defaultValue)
 		{
-			if(tryGetChild(name) == null) {
-				setValue(name, defaultValue);
-			}
+			if(tryGetChild(name) == null) setValue(name, defaultValue);
 			return tryGetChild(name);
 		}
 		#endregion
