@@ -16,7 +16,16 @@ namespace DtUplink
 		public UplinkFacade(Neuron parent, CreationParameters parameters) : base(parent, parameters)
 		{
 			Neuron host = tryGetChild("host");
-			_client = new TcpClient(host != null ? host.Text : "localhost", (int)getNumber("port"));
+			try
+			{
+				_client = new TcpClient(host != null ? host.Text : "localhost", (int)getNumber("port"));
+			}
+			catch
+			{
+				// The base constructor already attached this node; a failed uplink leaves no trace.
+				kill();
+				throw;
+			}
 		}
 
 		public override void onMessage(Neuron messageItem, Neuron resultItem)

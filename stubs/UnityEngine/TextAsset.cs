@@ -8,6 +8,9 @@ namespace UnityEngine {
 			this.data = data;
 		}
 
+		// for a host that hands a script its text as a scene would
+		public TextAsset(string text) : this("", System.Text.Encoding.UTF8.GetBytes(text)) {}
+
 		public string text { get { return WWW.Decode(data); } }
 		public byte[] bytes { get { return data; } }
 	}

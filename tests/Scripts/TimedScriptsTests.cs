@@ -7,12 +7,6 @@ public class TimedScriptsTests {
 		Engine.Reset();
 	}
 
-	static void Run(float seconds) {
-		for (float t = 0; t < seconds; t += 0.1f) {
-			Engine.Step(0.1f);
-		}
-	}
-
 	[Fact]
 	public void TimedSpawnerSpawnsOnceAfterItsTimeoutThenRemovesItself() {
 		GameObject prefab = new GameObject("Balloon");
@@ -20,12 +14,12 @@ public class TimedScriptsTests {
 		spawner.prefab = prefab;
 		spawner.timeout = 1f;
 
-		Run(0.5f);
+		Scene.Run(0.5f);
 		Assert.Null(GameObject.Find("Balloon(Clone)"));
-		Run(1f);
+		Scene.Run(1f);
 		Assert.NotNull(GameObject.Find("Balloon(Clone)"));
 		Assert.True(spawner == null);
-		Run(2f);
+		Scene.Run(2f);
 		Assert.Single(Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>(), go => go.name == "Balloon(Clone)");
 	}
 
@@ -42,7 +36,7 @@ public class TimedScriptsTests {
 		Engine.Step(0.1f);
 		Assert.False(cam.enabled);
 		Assert.False(mesh.enabled);
-		Run(1.5f);
+		Scene.Run(1.5f);
 		Assert.True(cam.enabled);
 		Assert.True(mesh.enabled);
 		Assert.True(enabler == null);
