@@ -48,6 +48,13 @@ public class FlowLoader : MonoBehaviour
 		}
 		
 		Facades<FlowFacade>.Register(_flowFacade);
+		_flowFacade.ShowFlowDebug = showFlowDebug;
+		// The debug menu is drawn on the root's GUI relay lists, the way AudioFacade joins tick.
+		foreach(string list in new string[] { "guiEvent", "guiRepaint" })
+		{
+			Neuron relays = torroNor.RootNeuron.tryGetChild(list);
+			if(relays != null) { (Extensions.CreateNode("flowFacade", "relay", relays, string.Empty) as Relay).SetTarget(_flowFacade); }
+		}
 
 		_initialised = true;
 	}

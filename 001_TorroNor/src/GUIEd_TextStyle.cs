@@ -30,12 +30,11 @@ public class GUIEd_TextStyle : MonoBehaviour
     {
         if (_style == null)
         {
-            string xml = "<textstyle name=\"" + name + "_" + GetInstanceID() + "\">";
+            string xml = "<textstyle name=\"" + name + "_" + GetInstanceID() + "\" ";
             // Placeholder {7} is aascale, placed first in the markup but passed last in the
-            // argument list. The resulting "/>" combined with the opening tag above and the
-            // closing tag below does not form well-formed markup.
+            // argument list.
             xml += string.Format(
-                "aascale=\"{7}\" edge=\"{0}\" outline=\"{1}\" outlinesize=\"{2}\" glowx=\"{3}\" glowy=\"{4}\" glowstart=\"{5}\" glowend=\"{6}\"/>",
+                "aascale=\"{7}\" edge=\"{0}\" outline=\"{1}\" outlinesize=\"{2}\" glowx=\"{3}\" glowy=\"{4}\" glowstart=\"{5}\" glowend=\"{6}\">",
                 edge, outline, outlinesize, glowx, glowy, glowstart, glowend, aascale
             );
 

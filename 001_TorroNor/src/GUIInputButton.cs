@@ -502,8 +502,8 @@ public class GUIInputButton : NeuronEx
                 case InteractionType.Press:
                 {
                     Send( _onPress );
-                    // Every case reads _editorObject without a null check, so Trigger assumes an
-                    // editor object has been set.
+                    // A button built from layout XML has no editor object, and sends only its synapses.
+                    if( _button._editorObject == null ) break;
                     if( _button._editorObject.onPressSignals != null )
                     {
                         _button._editorObject.onPressSignals.SendSignals( _button._editorObject );
@@ -514,6 +514,7 @@ public class GUIInputButton : NeuronEx
                 case InteractionType.Release:
                 {
                     Send( _onRelease );
+                    if( _button._editorObject == null ) break;
                     if( _button._editorObject.onReleaseSignals != null )
                     {
                         _button._editorObject.onReleaseSignals.SendSignals( _button._editorObject );
@@ -524,6 +525,7 @@ public class GUIInputButton : NeuronEx
                 case InteractionType.Held:
                 {
                     Send( _onHeld );
+                    if( _button._editorObject == null ) break;
                     if( _button._editorObject.onHeldSignals != null )
                     {
                         _button._editorObject.onHeldSignals.SendSignals( _button._editorObject );
@@ -534,6 +536,7 @@ public class GUIInputButton : NeuronEx
                 case InteractionType.Over:
                 {
                     Send( _onOver );
+                    if( _button._editorObject == null ) break;
                     if( _button._editorObject.onOverSignals != null )
                     {
                         _button._editorObject.onOverSignals.SendSignals( _button._editorObject );
@@ -545,6 +548,7 @@ public class GUIInputButton : NeuronEx
                 case InteractionType.Leave:
                 {                   
                     Send( _onLeave );
+                    if( _button._editorObject == null ) break;
                     if( _button._editorObject.onLeaveSignals != null )
                     {
                         _button._editorObject.onLeaveSignals.SendSignals( _button._editorObject );

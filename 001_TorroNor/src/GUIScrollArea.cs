@@ -72,7 +72,7 @@ public class GUIScrollArea : Neuron, IGUIClippingArea
 		_refreshPosition = false;
 		_positionNeuron = getChild( "position", true );
         _positionNeuron.VerifyProperty("x", 0d);
-        _positionNeuron.VerifyProperty("Y", 0d);		
+        _positionNeuron.VerifyProperty("y", 0d);		
 		_refreshPosition = true;
 			
         this.VerifyProperty("enabled", true);
@@ -192,8 +192,8 @@ public class GUIScrollArea : Neuron, IGUIClippingArea
 			
 			Neuron clippingAreaNeuron = _inputAreas.tryGetChild("clippingArea_" + counter);
 			
-			// A disabled slot is reused by writing this area's path into it.
-			if ( clippingAreaNeuron.Boolean == false )			
+			// A slot set to false is free (a claimed one holds its area's path) and is reused.
+			if ( clippingAreaNeuron.Text == "false" )			
 			{
 				// disabled area - register as present		
 				clippingAreaNeuron.Text = getPath();				
@@ -215,7 +215,7 @@ public class GUIScrollArea : Neuron, IGUIClippingArea
 		}
 
         // A new slot is added at the first unused index and claimed by path.
-        Neuron inputAreaNeuron = _inputAreas.getChild( "inputArea_" + counter, true );
+        Neuron inputAreaNeuron = _inputAreas.getChild( "clippingArea_" + counter, true );
 		inputAreaNeuron.Text = getPath();
 
         return (counter + 1) * (Facades<GUILayoutFacade>.Instance.ScreenWidth * 10);
@@ -495,7 +495,6 @@ Debug.LogWarning( "THREE: _scrollOffsetX - " + _scrollOffset.x + ", _scrollOffse
 		// in as a new change.
 		if ( _refreshPosition && changePath.Contains("position") )
 		{
-			// The constructor verified "Y", but this reads "y".
 			_scrollOffset.x = (float)_positionNeuron.getNumber("x");
 			_scrollOffset.y = (float)_positionNeuron.getNumber("y");
 			bool clamped = ClampPosition();

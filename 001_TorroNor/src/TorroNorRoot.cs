@@ -70,16 +70,17 @@ public sealed class TorroNorRoot : NeuronEx {
 		}
 	}
 
+	// The GUI and post-render hooks send to optional relay lists of the same names, like lateTick.
 	public void PostRender() {
-		
+		SendRelays(tryGetChild("postRender"), Extensions.CreateMessage("postRender"));
 	}
 	
 	public void GUIRepaint() {
-		
+		SendRelays(tryGetChild("guiRepaint"), Extensions.CreateMessage("guiRepaint"));
 	}
 	
 	public void GUIEvent() {
-		
+		SendRelays(tryGetChild("guiEvent"), Extensions.CreateMessage("guiEvent"));
 	}
 	
 	public void DrawGizmos() {

@@ -6,27 +6,25 @@ using Xunit;
 // Issue 3, job 1: the root's tick list drives relays, sequences and synapses frame by frame.
 public class TickTests {
 	[Fact]
-	public void TickRelaysReachTheirTargetsAndALimitKeepsOtherMessagesOut() {
+	public void TickRelaysReachTheirTargetsAndALimitKeepsTheInitialiseBroadcastOut() {
+		// Without the limit the listed relay would forward initialise, and "limited" would make a
+		// second relay of its own and tick three times a frame.
 		TorroNorRoot root = Scene.Root(@"<root name=""root"">
 			<node name=""tick"">
-				<relay name=""relay"" target=""/passed"" limit=""tick,lateTick""/>
-				<relay name=""relay"" target=""/held"" limit=""lateTick""/>
+				<relay name=""relay"" target=""/limited"" limit=""tick""/>
 			</node>
-			<Timeline name=""passed""/>
-			<Timeline name=""held""/>
+			<Timeline name=""limited"" relay=""tick""/>
 			<Timeline name=""own"" relay=""tick""/>
 		</root>");
 		List<Neuron> relays = new List<Neuron>();
 		root.getNeuron("tick").getChildren("relay", relays);
 		Assert.Equal(3, relays.Count);
-		Assert.Same(root.getNeuron("own"), root.getNeuron("tick/own").NeuronRef.getParent() == null ? null : root.getNeuronRef("tick/own/target"));
-		foreach(string name in new[] { "passed", "held", "own" }) {
-			((TimelineNeuron)root.getNeuron(name)).start();
-		}
+		Assert.Same(root.getNeuron("own"), root.getNeuronRef("tick/own/target"));
+		((TimelineNeuron)root.getNeuron("limited")).start();
+		((TimelineNeuron)root.getNeuron("own")).start();
 
 		Scene.Run(1f, 0.25f);
-		Assert.Equal(1.0, root.getNumber("passed/currentTime"));
-		Assert.Equal(0.0, root.getNumber("held/currentTime"));
+		Assert.Equal(2.0, root.getNumber("limited/currentTime"));
 		Assert.Equal(1.0, root.getNumber("own/currentTime"));
 	}
 

@@ -1,0 +1,82 @@
+using System.Linq;
+using TorroNor;
+using UnityEngine;
+using Xunit;
+
+public class FlowFacadeTests {
+	const string FlowXml = "<FlowFacade name=\"flowFacade\">"
+		+ "<node name=\"Intro\"><node name=\"Next\" value=\"MainMenu\"/></node>"
+		+ "<node name=\"MainMenu\"><node name=\"Sign In\" value=\"SignIn\"/><node name=\"Options\" value=\"SignIn\"/><node name=\"Broken\" value=\"Nowhere\"/></node>"
+		+ "<node name=\"SignIn\"><node name=\"Close\" value=\"MainMenu\"/></node></FlowFacade>";
+
+	TorroNorRoot root;
+	Probe screens;
+
+	public FlowFacadeTests() {
+		Probe.Register();
+	}
+
+	// boots the tree, then adds the flow as FriendsSceneInitialise does, with a probe as the screens
+	FlowFacade Boot() {
+		root = Scene.Root("<root name=\"root\"><node name=\"tick\"/><Probe name=\"screens\"/>"
+			+ "<synapse name=\"followLink\" target=\"/flowFacade\" link=\"Next\"/>"
+			+ "<synapse name=\"back\" target=\"/flowFacade\" link=\"Close\"/>"
+			+ "<synapse name=\"clearHistory\" target=\"/flowFacade\"/></root>");
+		screens = (Probe)root.getChild("screens");
+		FlowLoader loader = new GameObject("Flow").AddComponent<FlowLoader>();
+		loader.flowXml = new TextAsset(FlowXml);
+		loader.startLocation = "Intro";
+		loader.Initialise();
+		Facades<FlowFacade>.Instance.AddLocationChangeTarget(screens);
+		loader.SetStartLocation();
+		return Facades<FlowFacade>.Instance;
+	}
+
+	// each onLocationChange the screens got, as "previous>current:link"
+	string[] Changes() {
+		return screens.Named("onLocationChange").Select(m => m.getText("previousLocation") + ">" + m.getText("currentLocation") + ":" + m.getText("link")).ToArray();
+	}
+
+	void Fire(string synapse) {
+		root.getChild(synapse).message(Extensions.CreateMessage("send"));
+	}
+
+	[Fact]
+	public void LinksBackAndClearHistoryMoveTheFlowAndTellTheScreens() {
+		FlowFacade flow = Boot();
+		Assert.Same(flow, root.getChild("flowFacade"));
+		Fire("followLink");
+		Assert.True(flow.FollowLink("Sign In"));
+		Fire("back");
+		Assert.Equal("MainMenu", flow.CurrentLocation);
+		Fire("clearHistory");
+		Fire("back");
+
+		Assert.Equal("MainMenu", flow.CurrentLocation);
+		Assert.Equal(new[] { ">Intro:FlowFacade.CurrentLocation", "Intro>MainMenu:Next", "MainMenu>SignIn:Sign In", "SignIn>MainMenu:Close" }, Changes());
+	}
+
+	[Fact]
+	public void OnlyKnownLinksToKnownLocationsAreFollowedAndBackStepsAreNotUndone() {
+		FlowFacade flow = Boot();
+		Assert.Null(flow.PreviousLocation);
+		flow.GoBack();
+		Assert.True(flow.FollowLink("Next"));
+		// "Options" is never followed, even where it exists
+		Assert.False(flow.FollowLink("Options"));
+		Assert.False(flow.FollowLink("Missing"));
+		Assert.False(flow.FollowLink("Broken"));
+		flow.CurrentLocation = "MainMenu";
+		flow.CurrentLocation = "Nowhere";
+		Assert.Equal(2, Changes().Length);
+
+		flow.CurrentLocation = "SignIn";
+		Assert.Equal("MainMenu", flow.PreviousLocation);
+		flow.GoBack("up");
+		flow.GoBack();
+		flow.GoBack();
+		Assert.Equal("Intro", flow.CurrentLocation);
+		Assert.Null(flow.PreviousLocation);
+		Assert.Equal(new[] { "MainMenu>SignIn:FlowFacade.CurrentLocation", "SignIn>MainMenu:up", "MainMenu>Intro:" }, Changes().Skip(2));
+	}
+}
