@@ -19,8 +19,9 @@ public static class Player {
 	public static int Main(string[] args) {
 		string resources = args.Length > 0 ? args[0] : FindResources();
 		string prefs = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "TorroNorPlayerPrefs");
+		int uplinkPort = args.Length > 2 ? int.Parse(args[2], CultureInfo.InvariantCulture) : 0;
 		if (resources == null || !Directory.Exists(resources)) {
-			Console.Error.WriteLine("usage: Player [resources folder (001_TorroNor/Resources)] [PlayerPrefs folder]");
+			Console.Error.WriteLine("usage: Player [resources folder (001_TorroNor/Resources)] [PlayerPrefs folder] [inspector uplink port]");
 			return 2;
 		}
 		Directory.CreateDirectory(prefs);
@@ -35,7 +36,7 @@ public static class Player {
 		});
 		reader.IsBackground = true;
 
-		Boot(resources, prefs);
+		Boot(resources, prefs, uplinkPort);
 		reader.Start();
 		Stopwatch clock = Stopwatch.StartNew();
 		double end = double.MaxValue;
@@ -63,9 +64,10 @@ public static class Player {
 	/// <summary>
 	/// Empties the engine and builds the first scene's objects: the page's message handler, the audio
 	/// library, the parlour loader, the flow loader with the scene initialiser, and last the TorroNorRef
-	/// whose Awake instantiates the TorroNor prefab, which boots the node tree.
+	/// whose Awake instantiates the TorroNor prefab, which boots the node tree. A port above 0 sets
+	/// the prefab's createUplink to it.
 	/// </summary>
-	public static void Boot(string resources, string prefs = null) {
+	public static void Boot(string resources, string prefs = null, int uplinkPort = 0) {
 		Engine.Reset();
 		Resources.Folder = resources;
 		PlayerPrefs.Folder = prefs;
@@ -92,6 +94,8 @@ public static class Player {
 		torroNor.AddComponent<XMLLoaderBehaviour>();
 		TorroNorBehaviour behaviour = torroNor.AddComponent<TorroNorBehaviour>();
 		behaviour.rootXml = Text("Root");
+		behaviour.createUplink = uplinkPort > 0;
+		behaviour.uplinkPort = uplinkPort;
 		behaviour.launchPrefabs = behaviour.launchPrefabs_Web = behaviour.launchPrefabs_Mobile = new GameObject[0];
 		torroNor.AddComponent<FriendsApplicationBinder>().fonts = new[] { font };
 

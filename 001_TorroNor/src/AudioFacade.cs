@@ -102,10 +102,11 @@ public class AudioFacade : Neuron
 	{
 		if(actualMusicVol != targetMusicVol)
 		{
-			// Moves the volume toward the target by deltaTime/musicFadeTime per frame, kept within
-			// 0..1. With a fade time of 0.1s at 60fps the step is about 0.167, so a fade from 1 to
-			// 0 takes about 6 frames.
-			actualMusicVol = Mathf.Clamp(actualMusicVol + (Mathf.Sign(targetMusicVol - actualMusicVol) * (Time.deltaTime / musicFadeTime)), 0f, 1f);
+			// Moves the volume toward the target by deltaTime/musicFadeTime per frame, ending on the
+			// target, kept within 0..1. With a fade time of 0.1s at 60fps the step is about 0.167, so
+			// a fade from 1 to 0 takes about 6 frames.
+			float step = Time.deltaTime / musicFadeTime;
+			actualMusicVol = Mathf.Clamp(actualMusicVol + Mathf.Clamp(targetMusicVol - actualMusicVol, -step, step), 0f, 1f);
 		}		
 		musicSource.volume = actualMusicVol * musicVol;
 		// Music is silenced when it is disabled. It is also silenced when time is slowed while

@@ -7,6 +7,7 @@ public class ExternalMessageHandler : MonoBehaviour
 	{//auto destory any copies of this object that get loaded after the first one
 		if (FindSceneObjectsOfType(typeof(ExternalMessageHandler)).Length > 1)
 		{
+			enabled = false; // never enabled, so its OnDisable can't clear the first one's log callback
 			Destroy(this.gameObject);
 			return;
 		}

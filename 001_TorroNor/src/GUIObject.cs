@@ -630,7 +630,7 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 					rect.x = groupRect.width * 0.5f - rect.width * 0.5f;
 					break;
 				case AnchorMode.Dock:
-					rect.xMin = 0;
+					rect.x = 0;
 					break;
 				default:
 					break;
@@ -645,7 +645,7 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 					rect.y = groupRect.height * 0.5f - rect.height * 0.5f;
 					break;
 				case AnchorMode.Dock:
-					rect.yMin = 0;
+					rect.y = 0;
 					break;
 				default:
 					break;

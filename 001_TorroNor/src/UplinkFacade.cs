@@ -5,16 +5,17 @@ namespace DtUplink
 {
 	/// <summary>
 	/// Link to the TorroNor Inspector. It connects to host:port (host defaults to localhost) when
-	/// created and throws when nothing listens there. On each tick it answers every line the
-	/// inspector has sent since the last tick with the compact XML of the uplink's parent tree,
-	/// one line per answer.
+	/// created and throws when nothing listens there. It joins the root's tick list through a
+	/// default relay="tick" child; on each tick it answers every line the inspector has sent since
+	/// the last tick with the compact XML of the uplink's parent tree, one line per answer.
 	/// </summary>
-	public class UplinkFacade : Neuron
+	public class UplinkFacade : NeuronEx
 	{
 		private TcpClient _client;
 
 		public UplinkFacade(Neuron parent, CreationParameters parameters) : base(parent, parameters)
 		{
+			merge("<node relay=\"tick\"/>");
 			Neuron host = tryGetChild("host");
 			try
 			{

@@ -197,9 +197,10 @@ namespace StandIn {
         if (data == null) return error("No data to save", key);
         SetState(User, gameId, stage, difficulty, data.InnerXml.Trim());
       } else if (method == "getstate") {
+        // the saved document as it was sent, so its root (<save>) names the value the client reads
         XmlElement data = add(answer, "data", null);
         string saved = State(User, gameId, stage, difficulty);
-        if (saved != null) add(data, "save", saved);
+        if (saved != null) data.InnerXml = saved;
       } else {
         return error("Unknown method [" + method + "]", key);
       }

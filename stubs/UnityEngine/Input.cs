@@ -14,7 +14,8 @@ namespace UnityEngine {
 
 		public static Touch[] touches { get; set; } = new Touch[0];
 
-		public static bool anyKey { get { return keys.Count > 0 || now[0] || now[1] || now[2]; } }
+		// typed text means a key is down in that frame
+		public static bool anyKey { get { return keys.Count > 0 || inputString.Length > 0 || now[0] || now[1] || now[2]; } }
 
 		// host side: takes effect at the next Step
 		public static void SetMouseButton(int button, bool down) { held[button] = down; }

@@ -8,6 +8,8 @@ namespace UnityEngine {
 
 		public Material(Shader shader) { this.shader = shader; }
 
+		Material() {} // a blank asset that Resources loads
+
 		internal Material(Material source) {
 			name = source.name;
 			shader = source.shader;

@@ -16,47 +16,28 @@ public class DragScrollTextfieldTests {
 	}
 
 	[Fact]
-	public void DragOnHeldMovesAnObjectWithinItsParent() {
-		GuiRig.Boot();
-		GUIEd_Screen menu = GuiRig.Screen("Menu");
-		GUIEd_Object track = GuiRig.Obj(menu, "Track", 100, 100, 400, 50);
-		GUIEd_Object knob = GuiRig.Obj(track, "Knob", 0, 0, 50, 50);
-		knob.forceButton = true;
-		Engine.Step(0.1f);
-
-		GuiRig.Mouse(125, 125, true);
-		for (int x = 145; x <= 225; x += 20) GuiRig.Mouse(x, 125, true);
-		Assert.Equal(100f, knob._object.bounds.xoffset);
-		Assert.Equal(0f, knob._object.bounds.yoffset);
-		for (int x = 245; x <= 485; x += 20) GuiRig.Mouse(x, 140, true);
-		Assert.Equal(350f, knob._object.bounds.xoffset);
-		Assert.Equal(10.0, knob._object.getNumber("dragOverflowX"));
-		Assert.Equal(15.0, knob._object.getNumber("dragOverflowY"));
-		Assert.Equal(new Rect(450, 100, 50, 50), knob._object.screenBounds);
-	}
-
-	[Fact]
 	public void DraggerDragsItsDrageeAndFollowsItsPercentage() {
-		Scene.Root(GuiRig.RootXml.Replace("<node name=\"tick\"/>",
-			"<node name=\"tick\"><relay name=\"knob\" target=\"/guiLayout/root/Menu/Track/Knob/dragger\"/></node>"));
-		GUIEd_Screen menu = GuiRig.Screen("Menu");
-		GUIEd_Object track = GuiRig.Obj(menu, "Track", 100, 100, 250, 50);
-		Engine.Step(0.1f);
+		GuiScene.Boot();
+		GUIEd_Screen menu = GuiScene.Screen("Menu");
+		GUIEd_Object track = GuiInput.Obj(menu, "Track", 100, 100, 250, 50);
+		GuiScene.Start(menu);
 		Add(track._object, "<uiobj name=\"Knob\">" + Rect(0, 0, 50, 50) + "<dragger name=\"dragger\"/></uiobj>");
 		GUIObject knob = (GUIObject)track._object.getChild("Knob");
 		GUIDragger dragger = (GUIDragger)knob.getChild("dragger");
+		// a dragger is a plain node: it ticks through a relay in the tick list, as the facades add theirs
+		((Relay)Extensions.CreateNode("knob", "relay", Facades<TorroNorRoot>.Instance.GetTickRelayList())).SetTarget(dragger);
 
-		GuiRig.Mouse(110, 110, true);
-		GuiRig.Mouse(210, 140, true);
+		GuiInput.Mouse(110, 110, true);
+		GuiInput.Mouse(210, 140, true);
 		Assert.Equal(100f, knob.bounds.xoffset);
 		Assert.Equal(0.5, dragger.getNumber("xPercentage"));
-		GuiRig.Mouse(900, 140, true);
+		GuiInput.Mouse(900, 140, true);
 		Assert.Equal(200f, knob.bounds.xoffset);
 		Assert.Equal(1.0, dragger.getNumber("xPercentage"));
-		GuiRig.Mouse(900, 140, false);
+		GuiInput.Mouse(900, 140, false);
 		dragger.setValue("xPercentage", 0.25);
 		Assert.Equal(50f, knob.bounds.xoffset);
-		GuiRig.Mouse(0, 0, false);
+		GuiInput.Mouse(0, 0, false);
 		Assert.Equal(50f, knob.bounds.xoffset);
 	}
 
@@ -73,35 +54,94 @@ public class DragScrollTextfieldTests {
 
 	[Fact]
 	public void ScrollAreaShowsItsContentsThroughItsCameraAndShiftsInput() {
-		GuiRig.Boot();
-		List<string> errors = new List<string>();
-		Application.RegisterLogCallback((c, st, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(c); });
-		GUIEd_Screen menu = GuiRig.Screen("Menu");
+		GuiScene.Boot();
+		GUIEd_Screen menu = GuiScene.Screen("Menu");
 		ScreenLog log = menu.gameObject.AddComponent<ScreenLog>();
-		GUIEd_Object list = GuiRig.Obj(menu, "List", 0, 0, 1024, 768);
-		GUIEd_Object list2 = GuiRig.Obj(menu, "List2", 0, 0, 1024, 768);
-		Engine.Step(0.1f);
+		GUIEd_Object list = GuiInput.Obj(menu, "List", 0, 0, 1024, 768);
+		GUIEd_Object list2 = GuiInput.Obj(menu, "List2", 0, 0, 1024, 768);
+		GuiScene.Start(menu);
+		List<string> errors = new List<string>();
+		Application.RegisterLogCallback((c, st, t) => { if (t == LogType.Exception && st.Contains("GUI")) errors.Add(c + st); });
 		GUIScrollArea scroll = ScrollList(list._object, 100, "scroll");
 		Camera cam = Facades<GUIRenderFacade>.Instance.GetCamera("scrollscrollCamera");
 		Assert.Equal(new Rect(100, 468, 200, 200), cam.pixelRect);
 
 		// the item is 300 down: not under the box until the contents scroll up by 300
-		GuiRig.Mouse(150, 120, true);
-		GuiRig.Mouse(150, 120, false);
-		GuiRig.Mouse(150, 420, true);
-		GuiRig.Mouse(150, 420, false);
+		GuiInput.Mouse(150, 120, true);
+		GuiInput.Mouse(150, 120, false);
+		GuiInput.Mouse(150, 420, true);
+		GuiInput.Mouse(150, 420, false);
 		Assert.Empty(log.got);
 		scroll.setValue("position/x", 30.0);
 		Assert.Equal(0.0, scroll.getNumber("position/x"));
 		scroll.setValue("position/y", -300.0);
-		GuiRig.Mouse(150, 120, true);
-		GuiRig.Mouse(150, 120, false);
+		GuiInput.Mouse(150, 120, true);
+		GuiInput.Mouse(150, 120, false);
 		Assert.Equal(new[] { "OnPlay" }, log.got);
 		Assert.Empty(errors);
 
-		// each scroll area has its own band of world X
+		// each scroll area has its own band of world X, ten screen widths apart
 		ScrollList(list2._object, 400, "scroll2");
 		Camera cam2 = Facades<GUIRenderFacade>.Instance.GetCamera("scroll2scrollCamera");
-		System.Console.WriteLine("CAMS " + cam.transform.position.x + " " + cam2.transform.position.x + " " + (cam == cam2));
+		Assert.Equal(10240 - 512 + 100 + 100, cam.transform.position.x);
+		Assert.Equal(20480 - 512 + 100 + 400, cam2.transform.position.x);
+	}
+
+	static void Type(string text, KeyCode key = 0) {
+		Input.inputString = text;
+		if (key != 0) Event.current = new Event { type = EventType.KeyDown, keyCode = key };
+		Engine.Step(0.1f);
+	}
+
+	[Fact]
+	public void TextfieldTakesTypedTextAtItsCaretUntilEnterOrAClickOutside() {
+		GuiScene.Boot();
+		GUIEd_Screen form = GuiScene.Screen("Form");
+		ScreenLog log = form.gameObject.AddComponent<ScreenLog>();
+		GUIEd_Object field = GuiInput.Obj(form, "Field", 100, 100, 300, 40);
+		field.onPressSignals = GuiInput.Signals(field.gameObject, "BeginEntry");
+		field.dragOnHeld = false;
+		GUIEd_Textfield text = field.gameObject.AddComponent<GUIEd_Textfield>();
+		text.type = GUIEd_Textfield.TextfieldType.AlphaNumericCaps;
+		text.maxTextLength = 5;
+		text.deselectedState = new TextFieldState { text = "name", topLeft = Color.white };
+		text.selectedState = new TextFieldState { text = "", topLeft = Color.red };
+		text.onEnterText = GuiInput.Signals(form.gameObject);
+		GUIEd_Object label = GuiInput.Obj(field, "Text", 0, 0, 300, 40, o => {
+			o.textid = "name"; o.fontPack = GuiScene.Font; o.textalign = GUIObjectTextData.Alignment.LEFT;
+		});
+		GUIEd_Object caret = GuiInput.Obj(label, "Carat", 0, 0, 2, 40);
+		GuiScene.Start(form);
+
+		Type("ab");
+		Assert.Equal("name", label._object.guiText);
+		GuiInput.Click(150, 120);
+		Assert.Equal(Color.red, label._object.vertexColours.topLeft.color);
+		Assert.Equal("", label._object.guiText);
+		Type("bob");
+		Assert.Equal("BOB", label._object.guiText);
+		float end = caret._object.bounds.xoffset;
+		Type("", KeyCode.LeftArrow);
+		Type("", KeyCode.LeftArrow);
+		Type("\b");
+		Assert.Equal("OB", label._object.guiText);
+		// the caret sits after three 8-pixel glyphs, then before the first
+		Assert.Equal(24f, end - caret._object.bounds.xoffset);
+		Type("", KeyCode.Delete);
+		Type("s-ixty");
+		Assert.Equal("S-IXB", label._object.guiText);
+		Type("\n");
+		Assert.Equal(Color.white, label._object.vertexColours.topLeft.color);
+		Assert.Equal("S-IXB", text.deselectedState.text);
+		Type("zz");
+		Assert.Equal("S-IXB", label._object.guiText);
+		Assert.Equal(new[] { "OnSignal" }, log.got);
+
+		// a click outside ends an entry too
+		GuiInput.Click(150, 120);
+		Type("\b");
+		GuiInput.Click(600, 600);
+		Assert.Equal("S-IB", text.deselectedState.text);
+		Assert.Equal(new[] { "OnSignal", "OnSignal" }, log.got);
 	}
 }

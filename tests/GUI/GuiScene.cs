@@ -32,10 +32,11 @@ public static class GuiScene {
 
 	public static FontPack Font;
 
-	/// <summary>Scene.Root with Resources pointing at the shipped data and the font pack prefab added.</summary>
-	public static TorroNorRoot Boot(string extraXml = "", string language = "EN_UK") {
+	/// <summary>Scene.Root with Resources pointing at the shipped data, the font pack prefab and any assets added.</summary>
+	public static TorroNorRoot Boot(string extraXml = "", string language = "EN_UK", Action assets = null) {
 		Engine.Reset();
 		Resources.Folder = Data;
+		if (assets != null) assets();
 		GameObject pack = new GameObject("DefaultFont");
 		Font = pack.AddComponent<FontPack>();
 		FontSet set = new FontSet();
@@ -46,7 +47,10 @@ public static class GuiScene {
 		GameObject boot = new GameObject("TorroNor");
 		boot.SetActive(false);
 		boot.AddComponent<FriendsApplicationBinder>();
-		boot.AddComponent<TorroNorBehaviour>().rootXml = new TextAsset(string.Format(RootXml, extraXml, language));
+		TorroNorBehaviour torroNor = boot.AddComponent<TorroNorBehaviour>();
+		torroNor.rootXml = new TextAsset(string.Format(RootXml, extraXml, language));
+		// serialised arrays are empty, never null; screens here are scene objects, not launch prefabs
+		torroNor.launchPrefabs = torroNor.launchPrefabs_Web = new GameObject[0];
 		boot.SetActive(true);
 		return boot.GetComponent<TorroNorBehaviour>().RootNeuron;
 	}

@@ -36,4 +36,34 @@ public class LayoutTests {
 		GuiScene.Layout.SetScreenDimensions(800, 600);
 		Assert.Equal(new Rect(0, 0, 800, 600), screen._object.screenBounds);
 	}
+
+	[Fact]
+	public void AnchorModesUnitsAndParentMovesFollowTheirRules() {
+		GuiScene.Boot();
+		GUIEd_Screen screen = GuiScene.Screen("Rules");
+		GUIEd_Object holder = GuiScene.Obj(screen, "holder", o => { o.xoffset = 100; o.yoffset = 100; o.width = 400; o.height = 200; });
+		// both edges with the editor's default mode (offsetBegin): no sizing, and the right edge is not used
+		GUIEd_Object both = GuiScene.Obj(holder, "both", o => { o.right = true; o.xoffset = 10; o.width = 20; o.height = 10; });
+		GUIEd_Object docked = GuiScene.Obj(holder, "docked", o => { o.right = true; o.bottom = true; o.anchorModeH = o.anchorModeV = AnchorMode.Dock; o.xoffset = 10; o.yoffset = 5; });
+		GUIEd_Object locked = GuiScene.Obj(holder, "locked", o => { o.height = 50; o.lockaspect = GUIAnchor.LockAspect.Horizontal; o.lockratio = 2; });
+		GuiScene.Start(screen);
+		// from layout XML: a missing mode means centre; an unknown unit means (floored) pixels
+		GUIObject xml = holder._object.add(@"<uiobj name=""xml""><rect name=""bounds"" xoffset=""0"" yoffset=""0.5"" width=""20"" height=""10"" yoffsetunit=""Percent""/>
+			<anchor name=""anchor"" left=""true"" right=""true""/></uiobj>") as GUIObject;
+		xml.message(Extensions.CreateMessage("initialise", "down"));
+
+		Assert.Equal(new Rect(110, 100, 20, 10), both._object.screenBounds);
+		Assert.Equal(new Rect(100, 100, 400, 200), docked._object.screenBounds);
+		Assert.Equal(new Rect(100, 100, 100, 50), locked._object.screenBounds);
+		Assert.Equal(new Rect(290, 100, 20, 10), xml.screenBounds);
+
+		// moving or resizing the parent moves its children; an anchor change takes effect at once
+		holder._object.bounds.xoffset = 200;
+		holder._object.bounds.width = 600;
+		Assert.Equal(new Rect(210, 100, 20, 10), both._object.screenBounds);
+		Assert.Equal(new Rect(200, 100, 600, 200), docked._object.screenBounds);
+		Assert.Equal(new Rect(490, 100, 20, 10), xml.screenBounds);
+		both._object.anchor.left = false;
+		Assert.Equal(new Rect(770, 100, 20, 10), both._object.screenBounds);
+	}
 }

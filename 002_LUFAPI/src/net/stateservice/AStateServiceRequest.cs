@@ -1,6 +1,5 @@
 // Base of the state service requests (written for the missing class): wraps a StateServiceHTTPRequest component and routes its events to the listeners.
 using System.Collections.Generic;
-using System.Security;
 using System.Xml;
 using LUFAPI.events;
 using LUFAPI.net.request;
@@ -75,10 +74,10 @@ namespace LUFAPI.net.stateservice {
       cache[stage + "/" + difficulty] = xml;
     }
 
-    // The cached state as the service sends it (escaped), or null.
+    // The cached state (the saved document), or null.
     protected static string cachedState(int stage, int difficulty) {
       string xml;
-      return cache.TryGetValue(stage + "/" + difficulty, out xml) ? SecurityElement.Escape(xml) : null;
+      return cache.TryGetValue(stage + "/" + difficulty, out xml) ? xml : null;
     }
 
     public static void clearCache() {

@@ -24,9 +24,8 @@ namespace LUFAPI.net.stateservice {
         base.execute();
         return;
       }
-      StateServiceEventData eData = new StateServiceEventData("", "");
-      eData.setVal("save", cached);
-      ResponseSuccess(eData);
+      // read as the service's reply, whose <data> holds the saved document
+      ResponseSuccess(new StateServiceEventData("", "<root method=\"getstate\"><data>" + cached + "</data></root>", false));
     }
   }
 }
