@@ -4,7 +4,10 @@ using TorroNor;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Objects with a rect and the inspector's empty signal senders, and the mouse in GUI pixels (y down).</summary>
+/// <summary>
+/// Objects with a rect, and with the empty signal senders Unity's serializer gives each one (Over
+/// reaches the delegates only when a sender exists); the mouse in GUI pixels (y down).
+/// </summary>
 public static class GuiInput {
 	public static GUIEd_Object Obj(Component parent, string name, float x, float y, float w, float h, System.Action<GUIEd_Object> set = null) {
 		return GuiScene.Obj(parent, name, o => {

@@ -3,6 +3,8 @@ using TorroNor;
 using UnityEngine;
 using Xunit;
 
+// Issue 4, job 4: GUIDragger, GUIScrollArea (its camera, and its shift and clipping of input) and
+// GUIEd_Textfield, each polling the mouse or keys.
 public class DragScrollTextfieldTests {
 	// a layout part added under a built object as the program adds one: the XML, then initialise down
 	static Neuron Add(GUIObject parent, string xml) {
@@ -67,16 +69,13 @@ public class DragScrollTextfieldTests {
 		Assert.Equal(new Rect(100, 468, 200, 200), cam.pixelRect);
 
 		// the item is 300 down: not under the box until the contents scroll up by 300
-		GuiInput.Mouse(150, 120, true);
-		GuiInput.Mouse(150, 120, false);
-		GuiInput.Mouse(150, 420, true);
-		GuiInput.Mouse(150, 420, false);
+		GuiInput.Click(150, 120);
+		GuiInput.Click(150, 420);
 		Assert.Empty(log.got);
 		scroll.setValue("position/x", 30.0);
 		Assert.Equal(0.0, scroll.getNumber("position/x"));
 		scroll.setValue("position/y", -300.0);
-		GuiInput.Mouse(150, 120, true);
-		GuiInput.Mouse(150, 120, false);
+		GuiInput.Click(150, 120);
 		Assert.Equal(new[] { "OnPlay" }, log.got);
 		Assert.Empty(errors);
 

@@ -1,4 +1,4 @@
-using System.Linq;
+using System.Collections.Generic;
 using TorroNor;
 using UnityEngine;
 using Xunit;
@@ -8,13 +8,13 @@ using Xunit;
 public class EditorPreviewTests {
 	[Fact]
 	public void TheLayoutPreviewsOnlyTheSelectedScreenWithItsOwnFacades() {
-		GuiScene.Boot();
 		Engine.Reset();
 		Resources.Folder = GuiScene.Data;
-		Resources.Add("DefaultFont", GuiScene.Font.gameObject);
+		FontPack font = new GameObject("DefaultFont").AddComponent<FontPack>();
+		font.fontsets = new[] { new FontSet { name = "default", font = (TextAsset)Resources.Load("Fonts/DefaultFont", typeof(TextAsset)) } };
 		Application.isPlaying = false;
-		Application.RegisterLogCallback((c, st, t) => { if (t != LogType.Log) System.IO.File.AppendAllText("/tmp/g4b.log", t + ": " + c + "\n" + st + "\n"); });
-		Application.isEditor = true;
+		List<string> errors = new List<string>();
+		Application.RegisterLogCallback((c, st, t) => { if (t == LogType.Error || t == LogType.Exception) errors.Add(c); });
 		Screen.width = 800;
 		Screen.height = 600;
 
@@ -25,9 +25,9 @@ public class EditorPreviewTests {
 		root.SetActive(false);
 		GUIEd_Layout layout = root.AddComponent<GUIEd_Layout>();
 		layout.GuiCamera = camera.camera;
-		layout.fonts = new[] { GuiScene.Font };
+		layout.fonts = new[] { font };
 		layout.localisationXML = "Localisation";
-		layout.screens = new System.Collections.Generic.List<GUIEd_Screen>();
+		layout.screens = new List<GUIEd_Screen>();
 		layout.currentScreen = 1;
 		GUIEd_Screen[] screens = new GUIEd_Screen[2];
 		GUIEd_Object[] buttons = new GUIEd_Object[2];
@@ -35,7 +35,7 @@ public class EditorPreviewTests {
 			screens[i] = new GameObject(i == 0 ? "MainMenu" : "Shop").AddComponent<GUIEd_Screen>();
 			screens[i].transform.parent = root.transform;
 			screens[i].localisationRoot = "MainMenu";
-			buttons[i] = GuiInput.Obj(screens[i], "Play", 100, 50, 200, 100, o => { o.textid = "Play"; o.fontPack = GuiScene.Font; });
+			buttons[i] = GuiInput.Obj(screens[i], "Play", 100, 50, 200, 100, o => { o.textid = "Play"; o.fontPack = font; });
 		}
 		root.SetActive(true);
 		Engine.Step(0.1f);
@@ -48,13 +48,15 @@ public class EditorPreviewTests {
 		Assert.True(screens[1].gameObject.active);
 		Assert.Null(screens[0]._object);
 		Assert.Equal(new Rect(100, 50, 200, 100), buttons[1]._object.screenBounds);
-		System.IO.File.AppendAllText("/tmp/g4b.log", buttons[1]._object.serialize() + buttons[1]._object.HasTextData() + buttons[1]._object.initialised + "\n");
 		Assert.Equal("Play", buttons[1]._object.textData.GetLocalisedText());
 
-		// the gizmos: the screen's outline, then a selected object's box and cross, in camera units
+		// the gizmos: the screen's outline, then a selected object's box, in the camera's world units (centre origin, y up)
 		screens[1].gameObject.SendMessage("OnDrawGizmos");
 		buttons[1].gameObject.SendMessage("OnDrawGizmosSelected");
-		Assert.Equal(4 + 6, Gizmos.drawn.Count);
+		Assert.Equal(new Vector3(-400, -299, 0), Gizmos.drawn[0].from);
+		Assert.Equal(new Vector3(399, -299, 0), Gizmos.drawn[0].to);
+		Assert.Equal(new Vector3(-300, 150, 0), Gizmos.drawn[4].from);
+		Assert.Equal(new Vector3(-100, 150, 0), Gizmos.drawn[4].to);
 
 		// another screen is picked in the inspector
 		layout.currentScreen = 0;
@@ -69,5 +71,6 @@ public class EditorPreviewTests {
 		Assert.Equal(800f, Facades<GUILayoutFacade>.Instance.ScreenWidth);
 		Scene.Run(1f);
 		Assert.Equal(1000f, Facades<GUILayoutFacade>.Instance.ScreenWidth);
+		Assert.Empty(errors);
 	}
 }

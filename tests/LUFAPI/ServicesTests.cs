@@ -4,7 +4,6 @@ using System.IO;
 using System.Security;
 using System.Threading;
 using System.Xml;
-using LUFAPI.events;
 using LUFAPI.net.request;
 using LUFAPI.net.stateservice;
 using StandIn;
@@ -16,13 +15,15 @@ namespace Tests.LUFAPI {
   // The remote services as the player meets them: the first scene built by Player.Boot, the root XML's
   // service URLs pointed at the stand-in server on a free port, page messages through Player.Deliver.
   public class ServicesTests : IDisposable {
-    const string AVATAR = "<avatar><v>1</v><id>Custom</id><name>Zoe</name><sc>1,0.5,0,1</sc>"
-      + "<h><v>1</v><MV>0</MV><BP>0</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV><c>1,0,0,1</c><l>x</l><matl>matHair1</matl></h>"
-      + "<t><v>1</v><MV>0</MV><BP>1</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV><c>0,1,0,1</c><l>x</l><matl>matTop1</matl></t>"
-      + "<b><v>1</v><MV>0</MV><BP>2</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV><c>0,0,1,1</c><l>x</l><matl>matBottom1</matl></b>"
-      + "<s><v>1</v><MV>0</MV><BP>3</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV><c>1,1,0,1</c><l>x</l><matl>matShoes1</matl></s>"
-      + "<f><v>1</v><MV>0</MV><BP>4</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV><c>0,0,0,1</c><l>x</l><matl>matFace1</matl></f>"
+    // a common-slot avatar as AvatarItem.load reads it, its parts pointing into the shipped Apparel.xml
+    static readonly string AVATAR = "<avatar><v>1</v><id>Custom</id><name>Zoe</name><sc>1,0.5,0,1</sc>" + Part("h", 0, "1,0,0", "Hair")
+      + Part("t", 1, "0,1,0", "Top") + Part("b", 2, "0,0,1", "Bottom") + Part("s", 3, "1,1,0", "Shoes") + Part("f", 4, "0,0,0", "Face")
       + "<fc0>0,0,1,1</fc0><fc1>1,0,0,1</fc1><fc2>1,0,1,1</fc2><fm0>matFace_eyes1</fm0><fm1>matFace_cheek1</fm1><fm2>matFace_mouth1</fm2></avatar>";
+
+    static string Part(string tag, int bodyPart, string colour, string name) {
+      return "<" + tag + "><v>1</v><MV>0</MV><BP>" + bodyPart + "</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV>"
+        + "<c>" + colour + ",1</c><l>x</l><matl>mat" + name + "1</matl></" + tag + ">";
+    }
 
     StateServer server = new StateServer();
     string prefs = Path.Combine(Path.GetTempPath(), "TorroNorServices" + Guid.NewGuid().ToString("N"));
@@ -91,10 +92,6 @@ namespace Tests.LUFAPI {
       g.avatarName = "Custom";
       girl.SetActive(true);
       return girl;
-    }
-
-    static int Heard(string line) {
-      return Application.ExternalCalls.FindAll(c => c == line).Count;
     }
 
     [Fact]
@@ -196,7 +193,7 @@ namespace Tests.LUFAPI {
     }
 
     [Fact]
-    public void ToplistLoginUrlAndAStateSavedThenLoaded() {
+    public void ToplistLoginUrlAndALoadAfterASaveFromTheCache() {
       server.AddScore("bob", "common", "0", "0", 10);
       server.AddScore("ann", "common", "0", "0", 30);
       server.AddScore("bob", "common", "1", "0", 99);
@@ -241,7 +238,8 @@ namespace Tests.LUFAPI {
       Facades<UserAccountFacade>.Instance.CheckLogIn(() => notSignedIn++);
       Settle();
 
-      Assert.Equal(3, Heard("DebugLog( *********** CHECK SIGN IN ************* )"));
+      // each try logs the check, and the page hears every log line
+      Assert.Equal(3, Application.ExternalCalls.FindAll(c => c == "DebugLog( *********** CHECK SIGN IN ************* )").Count);
       Assert.Equal(1, notSignedIn);
       Assert.Equal(ESignedIn.NOT_SIGNED_IN, LegoAPI.Instance.isSignedIn);
     }

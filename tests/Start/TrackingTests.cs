@@ -13,11 +13,13 @@ public class TrackingTests {
 
 		Facades<FlowFacade>.Instance.FollowLink("Main Menu");
 		new GameObject("SignIn").AddComponent<SignInScreen>().SendMessage("Login");
-		Facades<GameDataFacade>.Instance.UpdatePetSequence();
-		Facades<GameDataFacade>.Instance.LikesFood(GameDataFacade.Food.Bone);
-		string pet = Facades<GameDataFacade>.Instance.CurrentPet.getName();
+		// feeding a pet chosen in the shop
+		GameDataFacade data = Facades<GameDataFacade>.Instance;
+		data.isFreestyle = true;
+		data.freestylePet = Pet.EPet.Cat;
+		data.LikesFood(GameDataFacade.Food.Bone);
 		Assert.Equal(new[] { "CustomMetric(MainMenu,)", "ForceSend()", "CustomMetric(Login,)", "ForceSend()",
-			"CustomMetric(Bone,food)", "CustomMetric(Feed" + pet + ",)", "ForceSend()" }, Playtomic.Log.Calls);
+			"CustomMetric(Bone,food)", "CustomMetric(FeedCat,)", "ForceSend()" }, Playtomic.Log.Calls);
 	}
 
 	[Fact]

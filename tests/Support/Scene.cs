@@ -17,7 +17,9 @@ public static class Scene {
 		GameObject boot = new GameObject("TorroNor");
 		boot.SetActive(false);
 		boot.AddComponent<FriendsApplicationBinder>();
-		boot.AddComponent<TorroNorBehaviour>().rootXml = new TextAsset(rootXml);
+		TorroNorBehaviour behaviour = boot.AddComponent<TorroNorBehaviour>();
+		behaviour.rootXml = new TextAsset(rootXml);
+		behaviour.launchPrefabs = behaviour.launchPrefabs_Web = new GameObject[0];
 		boot.SetActive(true);
 		return boot.GetComponent<TorroNorBehaviour>().RootNeuron;
 	}
