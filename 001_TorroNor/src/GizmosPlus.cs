@@ -18,8 +18,8 @@ public static class GizmosPlus
 
         // Starts half the angle back, so the arc is symmetric about dir.
         var rotToFirst = Quaternion.Euler(0f, -angle/2f, 0f);
-        // Step angle: with 90 degrees and 12 lines, 90/11 is about 8.2 degrees.
-        var rotPerLine = Quaternion.Euler(0f, angle/(linecount - 1), 0f);
+        // Step angle: with 90 degrees and 12 lines, 90/12 is 7.5 degrees.
+        var rotPerLine = Quaternion.Euler(0f, angle/linecount, 0f);
 
         var curVec = dir*distance;
 

@@ -136,6 +136,7 @@ public static class Parlour {
 
 		GameObject carousel = Obj("PetCarousel");
 		Carousel c = carousel.AddComponent<Carousel>();
+		c.startHidden = false; // the shop never calls Show: the scene's carousel starts shown
 		c.initialItems = Array.ConvertAll(global::Pet.pets, p => {
 			GameObject item = Obj(p);
 			item.AddComponent<MeshRenderer>();

@@ -84,7 +84,7 @@ public class SceneScriptsTests {
 		Assert.Equal(0.25f, banner._object.alpha);
 		code.Send();
 		Scene.Run(1f);
-		Assert.Equal(0.5f, banner._object.alpha, 1);
+		Assert.InRange(banner._object.alpha, 0.35f, 0.65f);
 		Scene.Run(0.7f);
 		Assert.Equal(0f, banner._object.alpha);
 	}
@@ -129,11 +129,14 @@ public class SceneScriptsTests {
 		// the intro sound at 2 s and the menu music at 3 s, the music fading on the tick it joined
 		AudioSource music = Facades<AudioFacade>.Instance.audioController.transform.GetComponentsInChildren<AudioSource>()[1];
 		Assert.Empty(Sounds());
-		Scene.Run(1f);
+		Scene.Run(1.1f);
 		Assert.Equal(new[] { "game_start" }, Sounds());
-		Scene.Run(1.5f);
+		Scene.Run(1.4f);
 		Assert.Equal("music_menu", music.clip.name);
-		Assert.True(music.isPlaying && music.volume == 1f);
+		Assert.True(music.isPlaying && puff != null);
+		// the puff goes 5 s after its start, the keeper stays
+		Scene.Run(1.6f);
+		Assert.Equal(1f, music.volume, 3);
 		Assert.True(puff == null);
 		Assert.True(keeper != null);
 

@@ -55,7 +55,7 @@ public class ShopTests {
 		Parlour.Boot();
 		Enter();
 		Assert.True(Data.isFreestyle);
-		Assert.Equal(Pet.pets, Carousel.initialItems.Select(i => i.name));
+		Assert.All(Carousel.initialItems, i => Assert.True(i.GetComponent<MeshRenderer>().enabled));
 		Assert.Equal(GameObject.Find("PetCarouselCamera").transform.position, Camera.main.transform.position);
 		// the first pet of the carousel, Cat (30), with no cash: locked, gray cash icon, padlock
 		Assert.Equal("Cat", Carousel.selectedItem.name);
@@ -79,6 +79,8 @@ public class ShopTests {
 		Press("RightPressed");
 		Press("RightPressed");
 		Assert.Equal("Poodle", Carousel.selectedItem.name);
+		Scene.Run(1f);
+		Assert.Equal(45f, Carousel.transform.Find("wheel").localEulerAngles.y, 1);
 		Assert.Equal("40", price._object.guiText);
 		Assert.True(cashIcon._object.visible);
 		Assert.False(shop.buyButton.isLocked || cashIconGray._object.visible);
