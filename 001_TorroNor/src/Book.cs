@@ -315,6 +315,11 @@ public class Book : MonoBehaviour
                 
                 // Player has quit completely
             case "quit":
+                // The quit task stops here: its update, and the loop that Wash or Teeth Clean started
+                // (else playing it again would start that loop twice).
+                if (_gameRunning && (currGame == Game.Wash || currGame == Game.Teeth))
+                    Facades<AudioFacade>.Instance.StopLoop(currGame == Game.Wash ? "shower_loop" : "toothbrush");
+                _gameRunning = false;
                 OnEndPlay();
                 break;
         }
@@ -1438,7 +1443,7 @@ public class Book : MonoBehaviour
     void HideCarousel()
     {
         carousel.Hide();
-		AccessoriesScreen.Instance.selectButton._object.active = false;
+		FoodScreen.Instance.selectButton._object.active = false;
         FoodScreen.Instance.leftButton.Slide(Slider.SlideMode.To,
                                              -150f,
                                              -1f,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TorroNor;
 using UnityEngine;
@@ -19,10 +20,11 @@ public static class ParlourScene {
 	public const float CLIP = 1f; // every camera clip's length
 	public static readonly Vector2 Centre = new Vector2(512, 384);
 
+	public static readonly List<string> Errors = new List<string>(); // exceptions in scripts since Arrive
+	public static void NoErrors() { Xunit.Assert.True(Errors.Count == 0, string.Join("\n", Errors.Distinct().Take(3))); }
 	public static Book Book { get { return Book.Instance; } }
 	public static FlowFacade Flow { get { return Facades<FlowFacade>.Instance; } }
 	public static GameDataFacade Data { get { return Facades<GameDataFacade>.Instance; } }
-	public static GameScreen Screen(int task) { return GameObject.Find(Screens[task]).GetComponent<GameScreen>(); }
 	public static GUIEd_Object Part(string path) { return GameObject.Find(path).GetComponent<GUIEd_Object>(); }
 	public static ParlourItem Tool(int task) { return GameObject.Find("Games Maker/Spawns/Items/" + Tasks[task]).GetComponent<ItemSpawner>().parlourItem; }
 	public static Transform Spawn(int task) { return GameObject.Find("Games Maker/Spawns/Pets/" + Tasks[task]).transform; }
@@ -36,6 +38,8 @@ public static class ParlourScene {
 	/// <summary>The player's boot with the story screens; the parlour level arrives and Intro selects the sequence's first pet.</summary>
 	public static GamesMaker Arrive(string user = null) {
 		StoryScene.Boot(user);
+		Errors.Clear();
+		Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Errors.Add(Time.frameCount + " " + text + "\n" + stack); });
 		GamesMaker maker = StoryScene.Parlour();
 		Build(maker);
 		StoryScene.Settle();
@@ -62,8 +66,9 @@ public static class ParlourScene {
 	/// <summary>What the Book's buttons ask (sendMessageToScreen), e.g. OnPlay.</summary>
 	public static void ToBook(string message) { StoryScene.ToScreen("Book", message); }
 
-	/// <summary>OnPlay, then frames until the camera clip has ended and the task runs.</summary>
+	/// <summary>OnPlay with the mouse at the centre, then frames until the camera clip has ended and the task runs.</summary>
 	public static void Play() {
+		Input.mousePosition = Centre;
 		ToBook("OnPlay");
 		Scene.Run(CLIP + 0.1f, Player.FRAME);
 	}
@@ -75,8 +80,8 @@ public static class ParlourScene {
 	}
 
 	/// <summary>Holds (or releases) the mouse at a screen point and steps frames for the time given.</summary>
-	public static void Hold(bool down, float seconds, Vector2 at = default(Vector2)) {
-		Input.mousePosition = at == default(Vector2) ? Centre : at;
+	public static void Hold(bool down, float seconds, Vector2? at = null) {
+		Input.mousePosition = at ?? Centre;
 		Input.SetMouseButton(0, down);
 		Scene.Run(seconds, Player.FRAME);
 	}
@@ -107,6 +112,8 @@ public static class ParlourScene {
 			Obj("Spawns/Pets/" + Tasks[i] + "/CameraPivot/CameraTilt", gm);
 			Obj("Particles/Particles_" + Tasks[i], gm).AddComponent<ParticleSystem>();
 		}
+		Obj("Spawns/Pets/Exit Parlour", gm);
+		Obj("Spawns/Pets/Main Menu", gm);
 		// the tools: the shower on its two rig joints, the scissors as the clipper's child 0, the toothbrush
 		ParlourItem shower = Parlour.Tool("Shower");
 		shower.transform.parent = Obj("Shower Yaw/Shower Pitch", gm).transform;
@@ -120,8 +127,9 @@ public static class ParlourScene {
 		Carousel food = Obj("Items/Food/Carousel", gm).AddComponent<Carousel>();
 		food.initialItems = Array.ConvertAll(Foods, f => {
 			GameObject o = Obj(f.ToString(), null);
-			o.AddComponent<FoodItem>().foodtype = f;
-			Obj("Model", o.transform).AddComponent<MeshRenderer>();
+			FoodItem item = o.AddComponent<FoodItem>();
+			item.foodtype = f;
+			item.models = new[] { Obj("Model", o.transform).AddComponent<MeshRenderer>() };
 			return o;
 		});
 
@@ -133,7 +141,7 @@ public static class ParlourScene {
 	static GameObject Obj(string path, Transform under, Vector3 at = default(Vector3)) { return Parlour.Obj(path, under, at); }
 
 	static GUIEd_Object Text(Component parent, string name) {
-		return GuiScene.Obj(parent, name, o => { o.textid = "0"; o.fontPack = GuiScene.Font ?? ((GameObject)Resources.Load("DefaultFont")).GetComponent<FontPack>(); });
+		return GuiScene.Obj(parent, name, o => { o.textid = "0"; o.fontPack = ((GameObject)Resources.Load("DefaultFont")).GetComponent<FontPack>(); });
 	}
 
 	static void BookScreen() {

@@ -10,7 +10,7 @@ using UnityEngine;
 /// shop's pet carousel; and screens with GUIEd_Objects as the launch prefabs hold them.
 /// </summary>
 public static class Parlour {
-	public static readonly string[] GirlClips = { "nina@bored", "nina@walking_8", "nina@joyful_jump", "nina@dance", "nina@wave", "nina@wave_backwards", "nina@turn_180", "nina@turn_180_BACK" };
+	static readonly string[] GirlClips = { "nina@bored", "nina@walking_8", "nina@joyful_jump", "nina@dance", "nina@wave", "nina@wave_backwards", "nina@turn_180", "nina@turn_180_BACK" };
 
 	/// <summary>The player's boot, nobody signed in, the effect prefabs Pet loads from Resources.</summary>
 	public static TorroNorRoot Boot() {
@@ -105,7 +105,7 @@ public static class Parlour {
 	/// it, the girls (PCWorker Custom), the cameras, the shop's carousel; and the screens given, with
 	/// docks for MainMenu, ExitParlour and Book. One frame starts them all.
 	/// </summary>
-	public static GamesMaker Build(string[] spawns, params GUIEd_Screen[] screens) {
+	public static void Build(string[] spawns, params GUIEd_Screen[] screens) {
 		// MainMenu and ExitParlour hold the pet icons (MainMenu also hears of the balance): here their
 		// scripts sit beside their docks, so passing those locations does not run those screens' jobs
 		GUIEd_Screen menu = GuiScene.Screen("MainMenu"), exit = GuiScene.Screen("ExitParlour");
@@ -131,7 +131,7 @@ public static class Parlour {
 		foreach (string p in global::Pet.pets) Pet(Obj("Pets", maker.transform).transform, p);
 		float x = 1;
 		foreach (string s in spawns) Obj(s, maker.transform, new Vector3(x++, 0, 0));
-		GamesMaker gm = maker.AddComponent<GamesMaker>();
+		maker.AddComponent<GamesMaker>();
 		maker.AddComponent<RegisterGameItem>();
 
 		GameObject carousel = Obj("PetCarousel");
@@ -146,6 +146,5 @@ public static class Parlour {
 		foreach (Girl g in girls) g.gameObject.SetActive(true);
 		maker.SetActive(true);
 		Engine.Step(Player.FRAME);
-		return gm;
 	}
 }

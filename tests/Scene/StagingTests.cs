@@ -113,7 +113,7 @@ public class StagingTests {
 			UnityEngine.Random.seed = seed;
 			customer.SetAvatar("Random");
 			Assert.Equal("Stephanie", customer.avatarName);
-			customer.avatarName = "Default";
+			customer.avatarName = "Default"; // her own name counts too: with all six worn Random never ends
 		}
 		Assert.Same(Facades<AvatarFacade>.Instance["Stephanie"], customer.avatar);
 	}
