@@ -17,7 +17,7 @@ public class AccessoriesTests {
 	/// From the Book to the given task: each earlier one is begun (OnPlay) and its screen follows
 	/// `complete` at once, unplayed (their play is the other jobs'); then OnPlay and its clip.
 	/// </summary>
-	public static void PlayTask(int task) {
+	internal static void PlayTask(int task) {
 		for (int i = 0; i < task; i++) {
 			ParlourScene.ToBook("OnPlay");
 			ParlourScene.Flow.FollowLink("complete");
