@@ -49,15 +49,6 @@ namespace Tests.LUFAPI {
       Directory.Delete(prefs, true);
     }
 
-    // Steps frames until no service request is left.
-    static void Settle() {
-      Stopwatch clock = Stopwatch.StartNew();
-      do {
-        Assert.True(clock.ElapsedMilliseconds < 10000, "no answer");
-        Engine.Step(Player.FRAME);
-        Thread.Sleep(1);
-      } while (UnityEngine.Object.FindObjectsOfType(typeof(UnityUrlRequest)).Length > 0);
-    }
 
     // The MainMenu screen, which LegoAPI tells of a new balance (a launch prefab of the first scene).
     static MainMenu Menu() {
@@ -104,7 +95,7 @@ namespace Tests.LUFAPI {
       Engine.Step(Player.FRAME);
 
       Player.Deliver("ExternalMessageHandler OnLEGOSignInComplete 1");
-      Settle();
+      StoryScene.Settle();
 
       LegoAPI api = LegoAPI.Instance;
       Assert.True(api.IsSignedIn);
@@ -121,7 +112,7 @@ namespace Tests.LUFAPI {
       server.User = null;
       int notSignedIn = 0;
       Facades<UserAccountFacade>.Instance.CheckLogIn(() => notSignedIn++);
-      Settle();
+      StoryScene.Settle();
       Assert.Equal(1, notSignedIn);
       Assert.Equal(ESignedIn.NOT_SIGNED_IN, LegoAPI.Instance.isSignedIn);
     }
@@ -135,7 +126,7 @@ namespace Tests.LUFAPI {
       Engine.Step(Player.FRAME);
 
       Facades<UserAccountFacade>.Instance.CheckLogIn();
-      Settle();
+      StoryScene.Settle();
 
       AvatarItem custom = Facades<AvatarFacade>.Instance["Custom"];
       Assert.NotNull(custom);
@@ -157,23 +148,23 @@ namespace Tests.LUFAPI {
       Menu();
       Engine.Step(Player.FRAME);
       Facades<UserAccountFacade>.Instance.CheckLogIn();
-      Settle();
+      StoryScene.Settle();
       GameDataFacade data = Facades<GameDataFacade>.Instance;
 
       data.UnlockPet(Pet.EPet.Dog);
-      Settle();
+      StoryScene.Settle();
       Assert.Equal("<save><FreestylePets>Cat,Dog</FreestylePets></save>", server.State("tester", "parlour", "0", "0"));
       Assert.Equal(60, server.Balance("tester"));
       data.UnlockAccessory(AccessoryItem.EAccessory.A_Starpin);
-      Settle();
+      StoryScene.Settle();
       Assert.Contains("<FreestyleAccessories>A_Bow,A_Butterflypin,A_Heartpin,A_Musicnote,A_Rosette,A_Pin,A_Starpin</FreestyleAccessories>", server.State("tester", "parlour", "0", "0"));
       Assert.Equal(50, server.Balance("tester"));
       data.AddWinnings("Wash");
-      Settle();
+      StoryScene.Settle();
       Assert.Equal(52, server.Balance("tester"));
       Assert.Equal(52, data.cash);
       Facades<UserAccountFacade>.Instance.LogCompleted();
-      Settle();
+      StoryScene.Settle();
       Assert.EndsWith("<Completed>true</Completed></save>", server.State("tester", "parlour", "0", "0"));
 
       // not signed in: each fails at once and nothing reaches the services
@@ -200,13 +191,13 @@ namespace Tests.LUFAPI {
       LegoAPI api = LegoAPI.Instance;
       int gotUrl = 0;
       api.GetLoginURL(() => gotUrl++, null);
-      Settle();
+      StoryScene.Settle();
       Assert.Equal(1, gotUrl);
       Assert.Equal("http://127.0.0.1:" + server.Port + "/login", api.loginURL);
 
       GetToplist toplist = new GetToplist(0, 0);
       toplist.execute();
-      Settle();
+      StoryScene.Settle();
       Assert.Equal(new[] { "ann", "bob" }, Array.ConvertAll(toplist.Scores, s => s.User));
       Assert.Equal(new[] { 30, 10 }, Array.ConvertAll(toplist.Scores, s => s.Value));
 
@@ -214,7 +205,7 @@ namespace Tests.LUFAPI {
       save.LoadXml("<save><FreestylePets>Cat</FreestylePets></save>");
       SaveState saving = new SaveState(save, 2, 1);
       saving.execute();
-      Settle();
+      StoryScene.Settle();
       Assert.Equal("<save><FreestylePets>Cat</FreestylePets></save>", server.State("tester", "common", "2", "1"));
       // the same stage and difficulty answer from the cache at once, as the service would answer
       string cached = null, served = null;
@@ -226,7 +217,7 @@ namespace Tests.LUFAPI {
       load = new GetState(2, 1);
       load.setListeners(e => served = e.getVal("save"), null, null, null);
       load.execute();
-      Settle();
+      StoryScene.Settle();
       Assert.Equal(cached, served);
     }
 
@@ -236,7 +227,7 @@ namespace Tests.LUFAPI {
       int notSignedIn = 0;
 
       Facades<UserAccountFacade>.Instance.CheckLogIn(() => notSignedIn++);
-      Settle();
+      StoryScene.Settle();
 
       // each try logs the check, and the page hears every log line
       Assert.Equal(3, Application.ExternalCalls.FindAll(c => c == "DebugLog( *********** CHECK SIGN IN ************* )").Count);

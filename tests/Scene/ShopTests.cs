@@ -126,13 +126,13 @@ public class ShopTests {
 			new LegoAPI();
 			Enter();
 			Player.Deliver("ExternalMessageHandler OnLEGOSignInComplete 1");
-			Settle();
+			StoryScene.Settle();
 			Assert.True(LegoAPI.Instance.IsSignedIn);
 			Assert.Equal(100, Data.cash);
 			Assert.True(Data.OwnsPet(Pet.EPet.Dog));
 
 			Press("BuyPressed"); // Cat, 30
-			Settle();
+			StoryScene.Settle();
 			Assert.Equal(70, Data.cash);
 			Assert.Equal(70, server.Balance("tester"));
 			Assert.Equal("<save><FreestylePets>Dog,Cat</FreestylePets></save>", server.State("tester", "parlour", "0", "0"));
@@ -141,13 +141,4 @@ public class ShopTests {
 		}
 	}
 
-	// frames until no service request is left
-	static void Settle() {
-		Stopwatch clock = Stopwatch.StartNew();
-		do {
-			Assert.True(clock.ElapsedMilliseconds < 10000, "no answer");
-			Engine.Step(Player.FRAME);
-			Thread.Sleep(1);
-		} while (UnityEngine.Object.FindObjectsOfType(typeof(UnityUrlRequest)).Length > 0);
-	}
 }
