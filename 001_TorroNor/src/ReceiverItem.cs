@@ -20,7 +20,7 @@ public class ReceiverItem
 			yield break;
 		
 		if (receiver)
-			receiver.SendMessage(action);
+			receiver.SendMessage(action, sender);
 		else
 			Debug.LogWarning("No receiver for signal " + action + " sent by " + sender.name);
 	}

@@ -152,11 +152,17 @@ public static class ParlourScene {
 		book.likesText = Text(record, "Likes");
 		book.dislikesText = Text(record, "Dislikes");
 		book.colorText = Text(record, "Colour");
-		GUIEd_Object[] icons = Array.ConvertAll(Tasks, t => {
-			GUIEd_Object icon = Parlour.Ui(s, t);
+		// each task icon a button: an undrawn hit area in a row along the top, whose signals go to the Book
+		int at = 0;
+		GUIEd_Object[] icons = Array.ConvertAll(Tasks, t => GuiScene.Obj(s, t, o => {
+			o.xoffset = 100 * at++; o.width = o.height = 100; o.isVisible = false;
+			o.onPressSignals = GuiInput.Signals(s.gameObject, "ClickIcon");
+			o.onOverSignals = GuiInput.Signals(s.gameObject, "OverIcon");
+			o.onLeaveSignals = GuiInput.Signals(s.gameObject, "LeaveIcon");
+		}));
+		Array.ForEach(icons, icon => {
 			foreach (string c in new[] { "Disable", "DisableIcon", "Tick" }) Parlour.Ui(icon, c);
 			Text(Parlour.Ui(icon, "Cash"), "Amount");
-			return icon;
 		});
 		book.washIcon = icons[0]; book.cutIcon = icons[1]; book.teethIcon = icons[2]; book.accessoriesIcon = icons[3]; book.feedingIcon = icons[4];
 		book.backButton = Parlour.Ui(s, "Back");

@@ -14,7 +14,7 @@ public class SessionTests {
 	static Pet Pet { get { return GamesMaker.currentPet; } }
 
 	[Fact]
-	public void ArrivingAtTheBookShowsThePetAndWinningsAndOnPlayStartsWashWhenTheClipEnds() {
+	public void ArrivingAtTheBookShowsThePetAndWinningsAndClickingWashsIconStartsItWhenTheClipEnds() {
 		ParlourScene.Arrive();
 		ParlourScene.Freestyle(Pet.EPet.Poodle);
 		Assert.Equal("Book", ParlourScene.Flow.CurrentLocation);
@@ -29,9 +29,11 @@ public class SessionTests {
 		Assert.DoesNotContain(Icons, i => Shown(i, "Tick"));
 		Assert.False(ParlourScene.Data.HasCompletedPet(Pet.EPet.Poodle)); // freestyle completes nothing
 
-		// OnPlay: the Wash location, its camera clip, the pet at the Wash spawn with dirty fur, the screen's intro
-		ParlourScene.ToBook("OnPlay");
-		Engine.Step(Player.FRAME);
+		// Wash's icon clicked: its signal hands the icon to the Book, which plays (the mouse passes over
+		// the icon first, and leaves it): the Wash location, its camera clip, the pet at the Wash spawn
+		// with dirty fur, the screen's intro
+		GuiInput.Mouse(150, 50, false);
+		GuiInput.Click(50, 50);
 		Assert.Equal("Wash", ParlourScene.Flow.CurrentLocation);
 		Assert.True(Camera.main.animation.IsPlaying("BathCamera"));
 		Assert.Null(Camera.main.transform.parent);
@@ -42,7 +44,7 @@ public class SessionTests {
 		Assert.False(Book._gameRunning);
 		Assert.False(ParlourScene.Tool(0).visible);
 		// the clip ends: the task runs, its screen offers quit, its tool shows
-		Scene.Run(ParlourScene.CLIP, Player.FRAME);
+		Scene.Run(ParlourScene.CLIP + 0.1f, Player.FRAME);
 		Assert.True(Book._gameRunning);
 		Assert.True(ParlourScene.Part("Wash/Footer/Left")._object.active);
 		Assert.True(ParlourScene.Tool(0).visible);
