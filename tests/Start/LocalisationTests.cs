@@ -1,14 +1,19 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 // Issue 5, job 3: the language comes from config/webLanguage and picks the font set; text is looked up
-// as <root>/<textid>/<language>; the languages list is metadata.
+// as <root>/<textid>/<language> and reads unescaped; the languages list is metadata.
 public class LocalisationTests {
 	[Fact]
 	public void TheConfiguredLanguagePicksFontSetStringsAndListsTheLanguages() {
-		PlayerScene.Boot(PlayerScene.ResourcesWithRoot("name=\"webLanguage\" value=\"EN_UK\"", "name=\"webLanguage\" value=\"DE\""));
+		string resources = PlayerScene.ResourcesWithRoot("name=\"webLanguage\" value=\"EN_UK\"", "name=\"webLanguage\" value=\"DE\"");
+		string file = Path.Combine(resources, "Localisation.xml");
+		File.WriteAllText(file, File.ReadAllText(file).Replace("Tierladen", "Tier &amp; &lt;Laden&gt; &quot;Spa&quot;"));
+		PlayerScene.Boot(resources);
 		LocalisationFacade localisation = Facades<LocalisationFacade>.Instance;
 		Assert.Equal("DE", localisation.Language);
+		Assert.Equal("Tier & <Laden> \"Spa\"", localisation.GetString("MainMenu/Shop")); // escaped in the file
 		Assert.Equal("default", localisation.CurrentFontSet);
 		Assert.Contains("DebugLog(Using Font Set default)", Application.ExternalCalls);
 		Assert.Equal("Spielen", localisation.GetNode("MainMenu").GetString("Play"));

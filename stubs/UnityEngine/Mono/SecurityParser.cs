@@ -10,7 +10,8 @@ namespace Mono.Xml
 	{
 		private SecurityElement root;
 
-		// Attribute values and text are kept escaped, as SecurityElement expects.
+		// Attribute values are kept escaped, as SecurityElement expects; so is text, which reads back
+		// escaped, as it stands in the file (SecurityElement.Text unescapes what it holds once).
 		public void LoadXml(string xml)
 		{
 			XmlReaderSettings settings = new XmlReaderSettings();
@@ -38,7 +39,7 @@ namespace Mono.Xml
 					} else if(reader.NodeType == XmlNodeType.EndElement) {
 						open.Pop();
 					} else if(reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA) {
-						open.Peek().Text = SecurityElement.Escape(open.Peek().Text + reader.Value);
+						open.Peek().Text = SecurityElement.Escape(open.Peek().Text + SecurityElement.Escape(reader.Value));
 					}
 				}
 			}
