@@ -15,14 +15,15 @@ namespace Tests.LUFAPI {
   // The remote services as the player meets them: the first scene built by Player.Boot, the root XML's
   // service URLs pointed at the stand-in server on a free port, page messages through Player.Deliver.
   public class ServicesTests : IDisposable {
-    // a common-slot avatar as AvatarItem.load reads it, its parts pointing into the shipped Apparel.xml
-    static readonly string AVATAR = "<avatar><v>1</v><id>Custom</id><name>Zoe</name><sc>1,0.5,0,1</sc>" + Part("h", 0, "1,0,0", "Hair")
-      + Part("t", 1, "0,1,0", "Top") + Part("b", 2, "0,0,1", "Bottom") + Part("s", 3, "1,1,0", "Shoes") + Part("f", 4, "0,0,0", "Face")
-      + "<fc0>0,0,1,1</fc0><fc1>1,0,0,1</fc1><fc2>1,0,1,1</fc2><fm0>matFace_eyes1</fm0><fm1>matFace_cheek1</fm1><fm2>matFace_mouth1</fm2></avatar>";
+    // a common-slot avatar as AvatarItem.saveString() writes it, with no hair accessory and a face without a material; its
+    // parts point into the shipped Apparel.xml
+    static readonly string AVATAR = "<avatar><v>1</v><id>Custom</id><name>Zoe</name><sc>1,0.5,0,1</sc><fc0>0,0,1,1</fc0><fc1>1,0,0,1</fc1><fc2>1,0,1,1</fc2>"
+      + "<fm0>matFace_eyes1</fm0><fm1>matFace_cheek1</fm1><fm2>matFace_mouth1</fm2>" + Part("h", "hair", 0, "1,0,0", "matHair1") + Part("t", "top", 1, "0,1,0", "matTop1")
+      + Part("b", "bottom", 2, "0,0,1", "matBottom1") + Part("s", "shoes", 3, "1,1,0", "matShoes1") + Part("f", "face", 4, "0,0,0", "") + "<ha></ha></avatar>";
 
-    static string Part(string tag, int bodyPart, string colour, string name) {
-      return "<" + tag + "><v>1</v><MV>0</MV><BP>" + bodyPart + "</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV>"
-        + "<c>" + colour + ",1</c><l>x</l><matl>mat" + name + "1</matl></" + tag + ">";
+    static string Part(string tag, string id, int bodyPart, string colour, string material) {
+      return "<" + tag + "><v>1</v><id>" + id + "</id><MV>0</MV><BP>" + bodyPart + "</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV>"
+        + "<IsO>False</IsO><c>" + colour + ",1</c><l>x</l><ml></ml><matl>" + material + "</matl></" + tag + ">";
     }
 
     StateServer server = new StateServer();
@@ -131,6 +132,7 @@ namespace Tests.LUFAPI {
       AvatarItem custom = Facades<AvatarFacade>.Instance["Custom"];
       Assert.NotNull(custom);
       Assert.Same(custom, girl.GetComponent<Girl>().avatar);
+      Assert.Equal("", custom.hairAccessoryName);
       Material hair = girl.transform.FindChild("H_Loose_curl").renderer.material;
       Assert.Equal(new Color(1, 0, 0, 1), hair.GetColor("_ClothingColor"));
       Assert.Equal(new Color(1, 127 / 255f, 0, 1), hair.GetColor("_SkinColor"));

@@ -25,6 +25,9 @@ namespace TorroNor
 		// Set by the factory once the constructor has returned; a merge run before that only adds
 		// what is missing, so a constructor's defaults never overwrite values the XML gave.
 		internal bool constructed;
+		// Set for a node read from an element (create clears it): while it has no value and no
+		// children it was an empty element, such as <ha></ha>, and its Text reads empty.
+		private bool fromElement;
 
 		/// <summary>
 		/// With a reader on an element, attaches to the parent and builds the whole subtree, so the
@@ -34,6 +37,7 @@ namespace TorroNor
 		{
 			XmlReader reader = parameters == null ? null : parameters.getReader();
 			if(reader != null) {
+				fromElement = true;
 				type = reader.LocalName;
 				name = reader.GetAttribute("name");
 				string text = reader.GetAttribute("value");
@@ -156,7 +160,9 @@ namespace TorroNor
 		{
 			string xml = "<" + type + (name == null ? "" : " name=\"" + SecurityElement.Escape(name) + "\"")
 				+ (value == null ? "" : " value=\"" + SecurityElement.Escape(value) + "\"") + "/>";
-			return build(xml, parent);
+			Neuron n = build(xml, parent);
+			n.fromElement = false;
+			return n;
 		}
 
 		public static Neuron generate(string xml)
@@ -352,9 +358,12 @@ namespace TorroNor
 
 		public string Text
 		{
-			get { return nodeValue == null ? null : nodeValue.getText(); }
+			get { return nodeValue == null && fromElement && children.Count == 0 ? string.Empty : valueText(); }
 			set { verifyValue().set(value, "Text"); }
 		}
+
+		// The text of the value itself, null with none: what serialize writes.
+		private string valueText() { return nodeValue == null ? null : nodeValue.getText(); }
 
 		public double Number
 		{
@@ -489,13 +498,13 @@ namespace TorroNor
 			if(name != null) {
 				writer.WriteAttributeString("name", name);
 			}
-			if(Text != null) {
+			if(valueText() != null) {
 				writer.WriteAttributeString("value", Text);
 			}
 			HashSet<string> written = new HashSet<string>();
 			List<Neuron> elements = new List<Neuron>();
 			foreach(Neuron c in children) {
-				if(c.GetType() == typeof(Neuron) && c.type == c.name && c.children.Count == 0 && c.Text != null
+				if(c.GetType() == typeof(Neuron) && c.type == c.name && c.children.Count == 0 && c.valueText() != null
 					&& c.name != "name" && c.name != "value" && isXmlName(c.name) && written.Add(c.name)) {
 					writer.WriteAttributeString(c.name, c.Text);
 				} else {
