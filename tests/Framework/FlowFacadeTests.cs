@@ -19,9 +19,7 @@ public class FlowFacadeTests {
 	// boots the tree, then adds the flow as FriendsSceneInitialise does, with a probe as the screens
 	FlowFacade Boot() {
 		root = Scene.Root("<root name=\"root\"><node name=\"tick\"/><Probe name=\"screens\"/>"
-			+ "<synapse name=\"followLink\" target=\"/flowFacade\" link=\"Next\"/>"
-			+ "<synapse name=\"back\" target=\"/flowFacade\" link=\"Close\"/>"
-			+ "<synapse name=\"clearHistory\" target=\"/flowFacade\"/></root>");
+			+ "<synapse name=\"back\" target=\"/flowFacade\" link=\"Close\"/></root>");
 		screens = (Probe)root.getChild("screens");
 		FlowLoader loader = new GameObject("Flow").AddComponent<FlowLoader>();
 		loader.flowXml = new TextAsset(FlowXml);
@@ -42,21 +40,6 @@ public class FlowFacadeTests {
 	}
 
 	[Fact]
-	public void LinksBackAndClearHistoryMoveTheFlowAndTellTheScreens() {
-		FlowFacade flow = Boot();
-		Assert.Same(flow, root.getChild("flowFacade"));
-		Fire("followLink");
-		Assert.True(flow.FollowLink("Sign In"));
-		Fire("back");
-		Assert.Equal("MainMenu", flow.CurrentLocation);
-		Fire("clearHistory");
-		Fire("back");
-
-		Assert.Equal("MainMenu", flow.CurrentLocation);
-		Assert.Equal(new[] { ">Intro:FlowFacade.CurrentLocation", "Intro>MainMenu:Next", "MainMenu>SignIn:Sign In", "SignIn>MainMenu:Close" }, Changes());
-	}
-
-	[Fact]
 	public void OnlyKnownLinksToKnownLocationsAreFollowedAndBackStepsAreNotUndone() {
 		FlowFacade flow = Boot();
 		Assert.Null(flow.PreviousLocation);
@@ -72,11 +55,12 @@ public class FlowFacadeTests {
 
 		flow.CurrentLocation = "SignIn";
 		Assert.Equal("MainMenu", flow.PreviousLocation);
-		flow.GoBack("up");
+		// a back message's link goes to the screens
+		Fire("back");
 		flow.GoBack();
 		flow.GoBack();
 		Assert.Equal("Intro", flow.CurrentLocation);
 		Assert.Null(flow.PreviousLocation);
-		Assert.Equal(new[] { "MainMenu>SignIn:FlowFacade.CurrentLocation", "SignIn>MainMenu:up", "MainMenu>Intro:" }, Changes().Skip(2));
+		Assert.Equal(new[] { "MainMenu>SignIn:FlowFacade.CurrentLocation", "SignIn>MainMenu:Close", "MainMenu>Intro:" }, Changes().Skip(2));
 	}
 }

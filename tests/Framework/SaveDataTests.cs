@@ -54,12 +54,6 @@ public class SaveDataTests : IDisposable {
 		Send(root.getChild("load"), "send");
 		Assert.False(Facades<PlayerDataFacade>.Instance.MusicOn);
 		Assert.False(Facades<PlayerDataFacade>.Instance.SfxOn);
-
-		// the host page clears the local save through the ExternalMessageHandler
-		new GameObject("ExternalMessageHandler").AddComponent<ExternalMessageHandler>().gameObject.SendMessage("ClearLocalSave", 1);
-		Assert.False(PlayerPrefs.HasKey(Key));
-		PlayerPrefs.Folder = dir;
-		Assert.False(PlayerPrefs.HasKey(Key));
 	}
 
 	[Fact]

@@ -105,8 +105,6 @@ public static class ParlourScene {
 			p.furPopAnim = new AnimationClip { name = "FurPop", length = 1f };
 			p.meshCollider.gameObject.tag = "Pet";
 			p.accessoryLocations = new[] { Obj("Head", pet, new Vector3(0, 0.5f, 0)).transform, Obj("Tail", pet, new Vector3(0, -0.5f, 0)).transform };
-			p.dirtyFur = Parlour.Tex(pet.name + " dirty fur"); p.cleanFur = Parlour.Tex(pet.name + " clean fur");
-			p.dirtyTeeth = Parlour.Tex(pet.name + " dirty teeth"); p.cleanTeeth = Parlour.Tex(pet.name + " clean teeth");
 		}
 		for (int i = 0; i < Tasks.Length; i++) {
 			Obj("Spawns/Pets/" + Tasks[i] + "/CameraPivot/CameraTilt", gm);

@@ -49,19 +49,6 @@ public class SessionTests {
 		Assert.True(ParlourScene.Part("Wash/Footer/Left")._object.active);
 		Assert.True(ParlourScene.Tool(0).visible);
 		ParlourScene.NoErrors();
-
-		// story: from CallToAction, the sequence's pet is the one shown, and it counts as completed
-		ParlourScene.Arrive();
-		ParlourScene.Story();
-		Assert.Equal("Book", ParlourScene.Flow.CurrentLocation);
-		Assert.Equal(Pet.name, Book.nameText._object.guiText);
-		Assert.Equal(ParlourScene.Data.CurrentPet.getName(), Pet.name);
-		Assert.True(ParlourScene.Data.HasCompletedPet(Pet.type));
-		Assert.Equal(new[] { false, true, true, true, true }, Icons.Select(i => Shown(i, "Disable")));
-		ParlourScene.Play();
-		Assert.Equal("Wash", ParlourScene.Flow.CurrentLocation);
-		Assert.True(Book._gameRunning);
-		ParlourScene.NoErrors();
 	}
 
 	// the friends service's balance for the signed-in player, asked as the game asks it
@@ -76,6 +63,10 @@ public class SessionTests {
 	public void CompletingATaskPaysItsWinningsAndMovesOnAndAfterTheFifthTheResultsLeadOut() {
 		ParlourScene.Arrive("groomer");
 		ParlourScene.Story();
+		// story: from CallToAction, the sequence's pet is the one shown, and it counts as completed
+		Assert.Equal(Pet.name, Book.nameText._object.guiText);
+		Assert.Equal(ParlourScene.Data.CurrentPet.getName(), Pet.name);
+		Assert.True(ParlourScene.Data.HasCompletedPet(Pet.type));
 		int cash = ParlourScene.Data.cash, balance = Balance();
 		Assert.Equal(cash.ToString(), Book.cashTotal._object.guiText);
 		ParlourScene.Play();

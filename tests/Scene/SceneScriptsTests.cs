@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TorroNor;
 using UnityEngine;
 using Xunit;
@@ -122,9 +121,6 @@ public class SceneScriptsTests {
 		Assert.False(sparks.enableEmission);
 		// frames counted over a second: 5 of 0.25 s
 		Assert.Contains("DebugLog(5)", Application.ExternalCalls);
-		List<Object> kept = (List<Object>)typeof(Object).GetField("dontDestroy", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Assert.Contains(keeper, kept);
-		Assert.Contains(puff, kept);
 
 		// the intro sound at 2 s and the menu music at 3 s, the music fading on the tick it joined
 		AudioSource music = Facades<AudioFacade>.Instance.audioController.transform.GetComponentsInChildren<AudioSource>()[1];

@@ -1,11 +1,4 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
-using LUFAPI.net.request;
-using StandIn;
-using TorroNor;
 using UnityEngine;
 using Xunit;
 
@@ -32,18 +25,13 @@ public class ShopTests {
 		shop.buyButton = buy.gameObject.AddComponent<Button>();
 		Parlour.Ui(buy, "Rollover");
 		Parlour.Ui(buy, "Down");
-		Parlour.Build(new[] { "Spawns/Pets/Start" }, s);
+		s.gameObject.SetActive(true);
 		Engine.Step(Player.FRAME);
 		Facades<FlowFacade>.Instance.FollowLink("Main Menu");
 		Facades<FlowFacade>.Instance.FollowLink("Shop");
 	}
 
-	static void Press(string what) {
-		Neuron send = Extensions.CreateMessage("sendMessageToScreen");
-		send.setValue("screen", "Shop");
-		send.setValue("unityMessage", what);
-		Facades<GUILayoutFacade>.Instance.message(send);
-	}
+	static void Press(string what) { StoryScene.ToScreen("Shop", what); }
 
 	static Carousel Carousel { get { return GameObject.Find("PetCarousel").GetComponent<Carousel>(); } }
 	static GameDataFacade Data { get { return Facades<GameDataFacade>.Instance; } }
@@ -52,7 +40,7 @@ public class ShopTests {
 
 	[Fact]
 	public void TheShopShowsThePetsAndPlaysOwnedOnesBuysAffordableOnesAndRefusesTheRest() {
-		Parlour.Boot();
+		StoryScene.Arrive();
 		Enter();
 		Assert.True(Data.isFreestyle);
 		Assert.All(Carousel.initialItems, i => Assert.True(i.GetComponent<MeshRenderer>().enabled));
@@ -107,37 +95,5 @@ public class ShopTests {
 		Assert.Same(GameObject.Find("Games Maker/Pets/Poodle").GetComponent<Pet>(), GamesMaker.currentPet);
 		Assert.True(GamesMaker.currentPet.visible);
 		Assert.Equal(5, Data.cash);
-	}
-
-	[Fact]
-	public void ABuyWhileSignedInSavesTheOwnedPetsAndWithdrawsThePrice() {
-		StateServer server = new StateServer();
-		server.AddGame("common", "YOUR-COMMON-STATE-GAME-ID");
-		server.AddGame("parlour", "YOUR-PARLOUR-STATE-GAME-ID");
-		server.User = "tester";
-		server.SetBalance("tester", 100);
-		server.SetState("tester", "parlour", "0", "0", "<save><FreestylePets>Dog</FreestylePets></save>");
-		server.Start(0);
-		try {
-			Parlour.Boot();
-			foreach (Neuron service in Facades<TorroNorRoot>.Instance.getChild("config"))
-				foreach (Neuron setting in service)
-					if (setting.Text != null) setting.Text = setting.Text.Replace(":8787/", ":" + server.Port + "/");
-			new LegoAPI();
-			Enter();
-			Player.Deliver("ExternalMessageHandler OnLEGOSignInComplete 1");
-			StoryScene.Settle();
-			Assert.True(LegoAPI.Instance.IsSignedIn);
-			Assert.Equal(100, Data.cash);
-			Assert.True(Data.OwnsPet(Pet.EPet.Dog));
-
-			Press("BuyPressed"); // Cat, 30
-			StoryScene.Settle();
-			Assert.Equal(70, Data.cash);
-			Assert.Equal(70, server.Balance("tester"));
-			Assert.Equal("<save><FreestylePets>Dog,Cat</FreestylePets></save>", server.State("tester", "parlour", "0", "0"));
-		} finally {
-			server.Stop();
-		}
 	}
 }

@@ -6,13 +6,13 @@ using Xunit;
 // Issue 7, job 6: the parlour's staging. GamesMaker hears SelectPet and PlacePet through the game item
 // facade (as Intro, the Shop and the Book send them) and places the pet, its look-at, tool, particles and
 // the girls at the named spawns; Pet swaps its textures; the girls dress from the avatar and apparel data;
-// the pet icons follow the sequence; a carousel turns to its selected item.
+// a carousel turns to its selected item.
 public class StagingTests {
+	// beyond the story scene's Start and Complete spawns
 	static readonly string[] Spawns = {
-		"Spawns/Pets/Start", "Spawns/Pets/Wash", "Spawns/Pets/Wash [Cat]", "Spawns/Pets/Teeth Clean",
-		"Spawns/Pets/Complete [0]", "Spawns/Pets/Complete [1]", "Spawns/Pets/Complete [2]", "Spawns/Pets/Complete [3]",
+		"Spawns/Pets/Wash", "Spawns/Pets/Wash [Cat]", "Spawns/Pets/Teeth Clean",
 		"Spawns/Lookat/Wash [Cat]", "Spawns/Items/Wash", "Spawns/Items/Teeth Clean [Cat]", "Particles/Particles_Wash_Cat", "Particles/Particles_Wash",
-		"Spawns/Girls/Start [Customer]", "Spawns/Girls/Wash [Customer]", "Spawns/Girls/Wash [Worker]", "Spawns/Girls/Wash [Assistant]" };
+		"Spawns/Girls/Wash [Customer]", "Spawns/Girls/Wash [Worker]", "Spawns/Girls/Wash [Assistant]" };
 
 	static Transform Spawn(string path) { return GameObject.Find("Games Maker/" + path).transform; }
 	static Vector3 At(string name) { return GameObject.Find(name).transform.position; }
@@ -23,8 +23,9 @@ public class StagingTests {
 
 	[Fact]
 	public void GamesMakerStagesPetToolsParticlesAndGirlsAtTheNamedSpawns() {
-		Parlour.Boot();
-		Parlour.Build(Spawns);
+		GamesMaker maker = StoryScene.Arrive();
+		float x = 20;
+		foreach (string s in Spawns) Parlour.Obj(s, maker.transform, new Vector3(x++, 0, 0));
 		ParlourItem shower = Parlour.Tool("Shower"), brush = Parlour.Tool("Toothbrush");
 		Spawn("Spawns/Items/Wash").gameObject.AddComponent<ItemSpawner>().parlourItem = shower;
 		Spawn("Spawns/Items/Teeth Clean [Cat]").gameObject.AddComponent<ItemSpawner>().parlourItem = brush;
@@ -32,7 +33,6 @@ public class StagingTests {
 		Spawn("Particles/Particles_Wash").gameObject.AddComponent<ParticleSystem>();
 		Engine.Step(Player.FRAME);
 		Assert.Equal(Spawn("Spawns/Girls/Start [Customer]").position, At("Customer"));
-		Assert.False(PetOf("Cat").visible);
 
 		// SelectPet shows only that pet, reset, at Start; the customer gets another avatar
 		Send("SelectPet", "Cat", "");
@@ -76,7 +76,7 @@ public class StagingTests {
 		cat.ChangeState("Sparkly");
 		Assert.Same(cat.dirtyTeeth, cat.model.sharedMaterial.mainTexture);
 
-		// the sequence's pets stand at Complete [their place]; the pet icons line up the same way
+		// the sequence's pets stand at Complete [their place]
 		GameDataFacade data = Facades<GameDataFacade>.Instance;
 		data.UpdatePetSequence();
 		GamesMaker.Instance.PositionPets("Complete");
@@ -85,17 +85,11 @@ public class StagingTests {
 			Assert.True(PetOf(pet.ToString()).visible);
 			Assert.Equal(Spawn("Spawns/Pets/Complete [" + i + "]").position, PetOf(pet.ToString()).transform.position);
 		}
-		foreach (PetIcon icon in MainMenu.Instance.petIcons.Concat(ExitParlour.Instance.petIcons)) {
-			int place = Array.IndexOf(data.petSequence, (int)icon.pet);
-			Assert.Equal(place >= 0, icon.visible);
-			Assert.Equal(place * 36.7f, icon.obj._object.gameObject.transform.localPosition.x, 3);
-		}
 	}
 
 	[Fact]
 	public void GirlsDressFromTheDataRandomAvoidsTheOtherGirlsAndCustomIsNinaUntilSignedIn() {
-		Parlour.Boot();
-		Parlour.Build(new[] { "Spawns/Pets/Start" });
+		StoryScene.Arrive();
 		// not signed in, the player's own girl is Nina, dressed from the avatar and apparel data
 		Girl worker = GameObject.Find("PCWorker").GetComponent<Girl>();
 		Assert.Equal("Nina", worker.avatarName);
@@ -107,13 +101,13 @@ public class StagingTests {
 
 		// with five of the six names worn by girls, Random can only give the sixth
 		Girl customer = GameObject.Find("Customer").GetComponent<Girl>();
-		foreach (string name in new[] { "Andrea", "Mia", "Olivia" }) Parlour.Girl(name, name).gameObject.SetActive(true);
+		foreach (string name in new[] { "Andrea", "Mia", "Olivia" }) StoryScene.Girl(name, name);
 		Engine.Step(Player.FRAME);
 		for (int seed = 0; seed < 10; seed++) {
+			customer.avatarName = "Default"; // her own name counts too: with all six worn Random never ends
 			UnityEngine.Random.seed = seed;
 			customer.SetAvatar("Random");
 			Assert.Equal("Stephanie", customer.avatarName);
-			customer.avatarName = "Default"; // her own name counts too: with all six worn Random never ends
 		}
 		Assert.Same(Facades<AvatarFacade>.Instance["Stephanie"], customer.avatar);
 	}

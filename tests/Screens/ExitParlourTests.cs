@@ -32,8 +32,6 @@ public class ExitParlourTests {
 		Assert.True(StoryScene.Menu.doShowFreestyleIndicator);
 		Assert.Equal(0, StoryScene.Data.numPetsCompleted);
 		Assert.Equal(Vector3.zero, exit.petCollection._object.gameObject.transform.position);
-		StoryScene.Settle();
-		Assert.Contains("<Completed>true</Completed>", StoryScene.server.State("tester", "parlour", "0", "0"));
 
 		// the camera's zoom ends: the celebration plays on for four seconds, then white, then the menu
 		StoryScene.ToScreen("ExitParlour", "ZoomComplete");

@@ -9,7 +9,8 @@ using UnityEngine;
 /// The story screens as the first scene holds them (Intro, MainMenu, Sign In, CallToAction,
 /// ExitParlour, each a GUIEd_Screen with its script and GUIEd_Object children), booted by the player,
 /// and the parlour scene that ParlourLoader brings (Games Maker with its pets and spawn points, the
-/// girls, Main Camera, Confetti), with blank placeholder art; the services are the stand-in server.
+/// girls, Main Camera, Confetti, the shop's pet carousel), with blank placeholder art; the services
+/// are the stand-in server.
 /// </summary>
 public static class StoryScene {
 	public static readonly string[] Clips = { "FocusedIntroWave", "ZoomIntoParlour", "ZoomoutSalon", "ZoomoutSalonComplete" };
@@ -91,7 +92,18 @@ public static class StoryScene {
 		camera.AddComponent<RegisterGameItem>();
 		Go("Confetti", null).AddComponent<ParticleSystem>().enableEmission = false;
 		Go("Pet Photo Camera", null).AddComponent<Camera>();
-		foreach (string girl in new[] { "Customer", "Assistant", "PCWorker" }) Girl(girl);
+		Girl("Customer", "Default");
+		Girl("Assistant", "Emma");
+		Girl("PCWorker", "Custom");
+		Go("PetCarouselCamera", null).AddComponent<Camera>().transform.position = new Vector3(0, 2, -6);
+		Carousel carousel = Go("PetCarousel", null).AddComponent<Carousel>();
+		carousel.startHidden = false; // the shop never calls Show: the scene's carousel starts shown
+		carousel.initialItems = Array.ConvertAll(Pet.pets, p => {
+			GameObject item = Go(p, null);
+			item.AddComponent<MeshRenderer>();
+			global::Parlour.Clips(item, "Idle", "Active");
+			return item;
+		});
 
 		GameObject maker = Go("Games Maker", null);
 		GameObject models = Go("Pets", maker);
@@ -189,26 +201,27 @@ public static class StoryScene {
 		Pet p = pet.AddComponent<Pet>();
 		p.type = type;
 		p.model = renderer;
-		p.meshCollider = Go("collider", pet).AddComponent<MeshCollider>();
+		p.meshCollider = Go("collider", null).AddComponent<MeshCollider>(); // apart from the pet: moved to where it is placed
 		p.teethSparkleContainer = Go("mouth", pet).transform;
-		p.dirtyFur = Blank();
-		p.cleanFur = Blank();
+		p.dirtyFur = global::Parlour.Tex(pet.name + " dirty fur"); p.cleanFur = global::Parlour.Tex(pet.name + " clean fur");
+		p.dirtyTeeth = global::Parlour.Tex(pet.name + " dirty teeth"); p.cleanTeeth = global::Parlour.Tex(pet.name + " clean teeth");
 		pet.SetActive(true);
 	}
 
-	// a parlour girl: one mesh per part, her animations
-	static void Girl(string name) {
+	// a parlour girl: one mesh per part (and a second hair), her animations, the avatar she wears
+	public static Girl Girl(string name, string avatar) {
 		GameObject girl = Go(name, null);
 		girl.SetActive(false);
 		girl.tag = "Girl";
-		foreach (string part in new[] { "H_Loose_curl", "T_Body", "L_Layered_Miniskirt", "S_Boots", "Head" })
+		foreach (string part in new[] { "H_Loose_curl", "H_Ponytail", "T_Body", "L_Layered_Miniskirt", "S_Boots", "Head" })
 			Go(part, girl).AddComponent<SkinnedMeshRenderer>().material = new Material((Shader)null);
 		Animation animation = girl.AddComponent<Animation>();
 		foreach (string clip in new[] { "nina@bored", "nina@walking_8", "nina@joyful_jump", "nina@dance", "nina@wave", "nina@wave_backwards", "nina@turn_180", "nina@turn_180_BACK", "nina@happy_idle" })
 			animation.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
 		Girl g = girl.AddComponent<Girl>();
 		g.startAnim = new AnimationClip { name = "nina@bored" };
-		g.avatarName = name == "PCWorker" ? "Custom" : name == "Customer" ? "Random" : "Default";
+		g.avatarName = avatar;
 		girl.SetActive(true);
+		return g;
 	}
 }

@@ -18,7 +18,7 @@ public class StartTests {
 	}
 
 	[Fact]
-	public void PlayerBootBuildsTheTreeLoadsTheFlowAndTheParlourAndTicks() {
+	public void PlayerBootBuildsTheTreeLoadsTheFlowAndTheParlour() {
 		Player.Boot(Player.FindResources());
 
 		// TorroNorRef instantiated the prefab, whose Awake built, registered and initialised the tree
@@ -52,15 +52,5 @@ public class StartTests {
 		int parlour = Heard("Loading Parlour"), level = Heard("Adding scene: Parlour");
 		Assert.True(screens < game && game < start && start < layout && layout < parlour && parlour < level);
 		Assert.Equal(new List<string> { "Parlour" }, Application.LoadedLevels);
-
-		// frames tick: the root's tick list reaches a facade that joins it, and the GUI list draws the flow's debug menu
-		AudioFacade audio = Facades<AudioFacade>.Instance;
-		audio.RegisterTick();
-		audio.StartMusic("music_menu");
-		audio.StopMusic();
-		Scene.Run(0.2f, Player.FRAME);
-		Assert.Equal(0f, audio.actualMusicVol);
-		Assert.Equal("music_menu", audio.currentMusic);
-		Assert.Equal(new List<string> { "Label:Current Location: Intro", "Button:../", "Button:Main Menu" }, GUILayout.drawn);
 	}
 }

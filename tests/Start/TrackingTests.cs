@@ -3,23 +3,22 @@ using UnityEngine;
 using Xunit;
 
 // Issue 5, job 6: the flow's location metrics and the game's custom metrics reach Playtomic through the
-// PlaytomicTracker under the TrackingFacade, configured from config/playtomic.
+// PlaytomicTracker under the TrackingFacade, configured from config/playtomic (the location metrics are
+// FlowNavigationTests').
 public class TrackingTests {
 	[Fact]
-	public void LocationAndCustomMetricsReachPlaytomicConfiguredFromTheRoot() {
+	public void CustomMetricsReachPlaytomicConfiguredFromTheRoot() {
 		PlayerScene.Boot();
 		Assert.Equal(new[] { "Initialise(1,placeholder-guid,placeholder-key,)", "View()", "Play()", "ForceSend()" }, Playtomic.Log.Calls);
 		Playtomic.Log.Calls.Clear();
 
-		Facades<FlowFacade>.Instance.FollowLink("Main Menu");
 		new GameObject("SignIn").AddComponent<SignInScreen>().SendMessage("Login");
 		// feeding a pet chosen in the shop
 		GameDataFacade data = Facades<GameDataFacade>.Instance;
 		data.isFreestyle = true;
 		data.freestylePet = Pet.EPet.Cat;
 		data.LikesFood(GameDataFacade.Food.Bone);
-		Assert.Equal(new[] { "CustomMetric(MainMenu,)", "ForceSend()", "CustomMetric(Login,)", "ForceSend()",
-			"CustomMetric(Bone,food)", "CustomMetric(FeedCat,)", "ForceSend()" }, Playtomic.Log.Calls);
+		Assert.Equal(new[] { "CustomMetric(Login,)", "ForceSend()", "CustomMetric(Bone,food)", "CustomMetric(FeedCat,)", "ForceSend()" }, Playtomic.Log.Calls);
 	}
 
 	[Fact]
