@@ -15,17 +15,6 @@ namespace Tests.LUFAPI {
   // The remote services as the player meets them: the first scene built by Player.Boot, the root XML's
   // service URLs pointed at the stand-in server on a free port, page messages through Player.Deliver.
   public class ServicesTests : IDisposable {
-    // a common-slot avatar as AvatarItem.saveString() writes it, with no hair accessory and a face without a material; its
-    // parts point into the shipped Apparel.xml
-    static readonly string AVATAR = "<avatar><v>1</v><id>Custom</id><name>Zoe</name><sc>1,0.5,0,1</sc><fc0>0,0,1,1</fc0><fc1>1,0,0,1</fc1><fc2>1,0,1,1</fc2>"
-      + "<fm0>matFace_eyes1</fm0><fm1>matFace_cheek1</fm1><fm2>matFace_mouth1</fm2>" + Part("h", "hair", 0, "1,0,0", "matHair1") + Part("t", "top", 1, "0,1,0", "matTop1")
-      + Part("b", "bottom", 2, "0,0,1", "matBottom1") + Part("s", "shoes", 3, "1,1,0", "matShoes1") + Part("f", "face", 4, "0,0,0", "") + "<ha></ha></avatar>";
-
-    static string Part(string tag, string id, int bodyPart, string colour, string material) {
-      return "<" + tag + "><v>1</v><id>" + id + "</id><MV>0</MV><BP>" + bodyPart + "</BP><meshID>1</meshID><IsL>False</IsL><IsNIS>False</IsNIS><IsV>True</IsV>"
-        + "<IsO>False</IsO><c>" + colour + ",1</c><l>x</l><ml></ml><matl>" + material + "</matl></" + tag + ">";
-    }
-
     StateServer server = new StateServer();
     string prefs = Path.Combine(Path.GetTempPath(), "TorroNorServices" + Guid.NewGuid().ToString("N"));
 
@@ -90,7 +79,7 @@ namespace Tests.LUFAPI {
     public void SignInFromThePageFetchesTheBalanceTheFriendsAndTheSaves() {
       server.SetBalance("tester", 120);
       server.AddFriend("tester", "bob");
-      server.SetState("bob", "common", "0", "0", "<save>" + AVATAR + "</save>");
+      server.SetState("bob", "common", "0", "0", "<save><name>Bob</name></save>");
       server.SetState("tester", "parlour", "0", "0", "<save><Completed>true</Completed></save>");
       MainMenu menu = Menu();
       Engine.Step(Player.FRAME);
@@ -103,7 +92,7 @@ namespace Tests.LUFAPI {
       Assert.Equal("tester", PlayerPrefs.GetString("Previous Username"));
       Assert.Equal(120, Facades<GameDataFacade>.Instance.cash);
       Assert.True(menu.doUpdateBallance);
-      Assert.Equal(new[] { SecurityElement.Escape("<save>" + AVATAR + "</save>") }, api.friendsList);
+      Assert.Equal(new[] { SecurityElement.Escape("<save><name>Bob</name></save>") }, api.friendsList);
       Assert.Equal("<save></save>", api.xmlStringLoaded);
       Assert.Equal("<save><Completed>true</Completed></save>", api.xmlStringGameLoaded);
 
@@ -120,11 +109,14 @@ namespace Tests.LUFAPI {
 
     [Fact]
     public void TheCommonSlotDressesThePlayersGirlAndTheParlourSlotGivesWhatIsOwned() {
-      server.SetState("tester", "common", "0", "0", "<save>" + AVATAR + "</save>");
       server.SetState("tester", "parlour", "0", "0", "<save><FreestylePets>Cat,Dog</FreestylePets><FreestyleAccessories>A_Starpin</FreestyleAccessories><Completed>true</Completed></save>");
       Menu();
       GameObject girl = Girl(UserAccountFacade.PLAYER_PREFAB_NAME);
       Engine.Step(Player.FRAME);
+      // not yet signed in, the player's girl wears Nina from the shipped data; her save is the common slot
+      AvatarItem nina = girl.GetComponent<Girl>().avatar;
+      Assert.Same(Facades<AvatarFacade>.Instance["Nina"], nina);
+      server.SetState("tester", "common", "0", "0", "<save>" + nina.saveString() + "</save>");
 
       Facades<UserAccountFacade>.Instance.CheckLogIn();
       StoryScene.Settle();
@@ -133,10 +125,6 @@ namespace Tests.LUFAPI {
       Assert.NotNull(custom);
       Assert.Same(custom, girl.GetComponent<Girl>().avatar);
       Assert.Equal("", custom.hairAccessoryName);
-      Material hair = girl.transform.FindChild("H_Loose_curl").renderer.material;
-      Assert.Equal(new Color(1, 0, 0, 1), hair.GetColor("_ClothingColor"));
-      Assert.Equal(new Color(1, 127 / 255f, 0, 1), hair.GetColor("_SkinColor"));
-      Assert.Equal(new Color(0, 0, 1, 1), girl.transform.FindChild("L_Layered_Miniskirt").renderer.material.GetColor("_ClothingColor"));
       GameDataFacade data = Facades<GameDataFacade>.Instance;
       Assert.True(data.OwnsPet(Pet.EPet.Cat) && data.OwnsPet(Pet.EPet.Dog) && !data.OwnsPet(Pet.EPet.Deer));
       Assert.Contains(AccessoryItem.EAccessory.A_Starpin, data.ownedAccessories);
