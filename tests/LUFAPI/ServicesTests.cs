@@ -32,6 +32,8 @@ namespace Tests.LUFAPI {
       AStateServiceRequest.IsSignedIn = false;
       AStateServiceRequest.clearCache();
       new LegoAPI();
+      // played on until the flow has started, as in the player; before that the flow facade is an earlier boot's
+      Scene.Run(0.5f, Player.FRAME);
     }
 
     public void Dispose() {
