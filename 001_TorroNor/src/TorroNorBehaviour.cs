@@ -94,7 +94,10 @@ public sealed class TorroNorBehaviour : MonoBehaviour
         
         foreach(GameObject prefab in launchPrefabs_Web)
         {
-            Instantiate(prefab);
+            if (prefab)
+            {
+                Instantiate(prefab);
+            }
             yield return new WaitForEndOfFrame();
         }
         

@@ -53,4 +53,15 @@ public class StartTests {
 		Assert.True(screens < game && game < start && start < layout && layout < parlour && parlour < level);
 		Assert.Equal(new List<string> { "Parlour" }, Application.LoadedLevels);
 	}
+
+	[Fact]
+	public void AnEmptySlotInTheWebLaunchPrefabsIsSkippedAndTheGameStillStarts() {
+		Player.Boot(Player.FindResources());
+		GameObject screen = new GameObject("Screen");
+		((TorroNorBehaviour)Object.FindObjectOfType(typeof(TorroNorBehaviour))).launchPrefabs_Web = new GameObject[] { null, screen };
+		Scene.Run(0.5f, Player.FRAME);
+		Assert.NotNull(GameObject.Find("Screen(Clone)"));
+		Heard("Initialising Game");
+		Assert.Equal("Intro", Facades<FlowFacade>.Instance.CurrentLocation);
+	}
 }
