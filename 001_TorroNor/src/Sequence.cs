@@ -33,6 +33,9 @@ public class Sequence : Synapse {
 		_currentSynapse = -1;
 		_timer = null;
 		_active = true;
+		if(_relay != null) {
+			_relay.kill();
+		}
 		_relay = null;
 		MoveNext();
 		Tick();

@@ -57,6 +57,27 @@ public class TickTests {
 	}
 
 	[Fact]
+	public void ASequenceSentAgainWhileRunningRestartsOnASingleRelay() {
+		TorroNorRoot root = Scene.Root(@"<root name=""root"">
+			<node name=""tick""/>
+			<node name=""out"" value=""0""/>
+			<sequence name=""seq"">
+				<node name=""0""><synapse name=""setNumber"" target=""/out"" value=""1""/></node>
+				<node name=""1""><synapse name=""setNumber"" target=""/out"" value=""2"" time=""1""/></node>
+			</sequence>
+		</root>");
+		Sequence seq = (Sequence)root.getNeuron("seq");
+		seq.Send();
+		Scene.Run(0.5f, 0.25f);
+		seq.Send();
+		Assert.Equal(1, root.getNeuron("tick").numChildren);
+		Scene.Run(0.75f, 0.25f);
+		Assert.Equal(1.0, root.getNumber("out"));
+		Scene.Run(0.25f, 0.25f);
+		Assert.Equal(2.0, root.getNumber("out"));
+	}
+
+	[Fact]
 	public void SynapseDeliversItselfToItsTargetPathOnSend() {
 		TorroNorRoot root = Scene.Root(@"<root name=""root"">
 			<node name=""tick""/>
