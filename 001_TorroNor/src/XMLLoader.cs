@@ -90,7 +90,7 @@ public class XMLLoader : TorroNor.Neuron
     		foreach(string option in options)
     		{
     			string[] nameValue = option.Split(new char[]{'='});
-    			if(nameValue[0] == value)
+    			if(nameValue[0] == value && nameValue.Length > 1)
     			{
     				return ValidateURL(nameValue[1]);
     			}
