@@ -47,12 +47,19 @@ public class PlaytomicTracker : AnalyticsTracker
 
 			Playtomic.Initialise(SWFID, GUID, APIKey, Application.absoluteURL);
 			
-			// These settings are optional. An exception skips the remaining lines in this block,
-			// so a failure on Name also leaves TrackerUrl and SubType unset.
+			// These settings are optional; each one missing is skipped on its own.
 			try
 			{
 				Playtomic.GameName = PlaytomicConfig.getNeuron("Name").Value.String;
+			}
+			catch (Exception){}
+			try
+			{
 				Playtomic.TrackerUrl = PlaytomicConfig.getNeuron("TrackerUrl").Value.String;
+			}
+			catch (Exception){}
+			try
+			{
 				Playtomic.SubType = PlaytomicConfig.getNeuron("SubType").Value.String;
 			}
 			catch (Exception){}
