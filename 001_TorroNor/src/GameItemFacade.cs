@@ -76,7 +76,12 @@ public class GameItemFacade : Neuron
 	
 	private void OnSetAnimTime(Neuron time, Neuron gameObject)
 	{
-		// There are no null or key checks here, unlike the other handlers.
+		if(time == null || gameObject == null || !_gameObjectDictionary.ContainsKey(gameObject.Text))
+		{
+			Debug.LogWarning("GameItemFacade: something is missing-> gameObject Neuron = " + gameObject + " time Neuron = " + time);
+			return;
+		}
+		
 		_gameObjectDictionary[gameObject.Text].SetAnimTime((float)time.Number);
 	}
 	
