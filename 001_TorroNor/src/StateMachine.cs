@@ -57,9 +57,8 @@ public abstract class StateMachine
 	
 	public void setState(Enum state)
 	{
-		// Ids are compared by name, so equal names from different enums count as the same state
-		// and the change is ignored.
-		if(state.ToString() == currentState.id.ToString()) {
+		// Ids are compared by type and value, as the states are keyed.
+		if(state.Equals(currentState.id)) {
 			return;
 		}
 		
