@@ -165,12 +165,12 @@ public class AudioFacade : Neuron
 	
 	public AudioSource StartLoop(string id)
 	{
+		// Each id can have only one active loop; starting it again returns the one already playing.
+		if(loops.ContainsKey(id)) return loops[id];
 		AudioSource source = audioController.AddComponent<AudioSource>();
 		source.loop = true;
 		source.clip = AudioLibrary.Instance.GetSound(id);
 		source.Play();
-		// Dictionary.Add throws if this id is already looping, so each id can have only one active
-		// loop.
 		loops.Add(id, source);
 		return source;
 	}
