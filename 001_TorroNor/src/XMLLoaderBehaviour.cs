@@ -40,6 +40,12 @@ public class XMLLoaderBehaviour : MonoBehaviour
                     }              
                 }
                 
+                if(newXMLrequest.error != null)
+                {
+                    Debug.LogError("Editor: could not load XML " + location + ": " + newXMLrequest.error);
+                    return;
+                }
+                
                 callback(parameter, newXMLrequest.text);
             }
         }
@@ -49,8 +55,14 @@ public class XMLLoaderBehaviour : MonoBehaviour
     {        
         WWW newXMLrequest = new WWW(location);
 
-        // then add it... yielding until loaded. Will throw exception if badly loaded.
+        // then add it... yielding until loaded. A failed load is logged and the callback is not called.
         yield return newXMLrequest;
+
+        if(newXMLrequest.error != null)
+        {
+            Debug.LogError("Could not load XML " + location + ": " + newXMLrequest.error);
+            yield break;
+        }
 
         callback(parameter, newXMLrequest.text);
     }
