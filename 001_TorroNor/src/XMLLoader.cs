@@ -74,7 +74,7 @@ public class XMLLoader : TorroNor.Neuron
     }
     
     /// <summary>
-    /// Reads one query parameter from the page URL; the match is exact and the first match wins.
+    /// Reads one query parameter from the page URL; the match is exact and the first match with a value wins.
     /// Example: src "x.unity3d?xml=a.xml&amp;y=1" with value "xml" gives ValidateURL("a.xml").
     /// </summary>
     public string GetBootParam(string value)
