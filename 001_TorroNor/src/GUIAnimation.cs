@@ -41,8 +41,11 @@ public class GUIAnimation : Neuron
     {
         base.onMessage(messageItem, resultItem);
 
-        // Every handler except "initialise" dereferences _inspectorObject, which stays null when
-        // no GUIObject was found.
+        // Every handler uses _inspectorObject, which stays null when no GUIObject was found.
+        if (_inspectorObject == null)
+        {
+            return;
+        }
         string message = messageItem.getName();
         switch (message)
         {
@@ -93,11 +96,14 @@ public class GUIAnimation : Neuron
     }
 
     /// <summary>
-    /// Unlike the "stop" message, this does not check for a missing Animation.
+    /// Like the "stop" message, this does nothing when no Animation was added.
     /// </summary>
     public void StopImmediately()
     {
-        _inspectorObject.animation.Stop();
+        if (_inspectorObject != null && _inspectorObject.animation != null)
+        {
+            _inspectorObject.animation.Stop();
+        }
     }
 
     private void Initialise()

@@ -196,7 +196,7 @@ public class GUIAnimationComponent : MonoBehaviour {
 	private animationProperty<bool> visibleRef = new animationProperty<bool>();
 	
 	private Neuron _animationNeuron;
-	private BoundsComponent bounds;
+	private BoundsComponent bounds = new BoundsComponent();
 	private ColorComponent color;
 	
 	public float zDepth;
@@ -253,8 +253,6 @@ public class GUIAnimationComponent : MonoBehaviour {
         if (color != null) {
 			color.Update(colorTopLeft, colorTopRight, colorBottomLeft, colorBottomRight);
 		}
-        // bounds is assigned only in AssignBounds. It is dereferenced here without a null check,
-        // unlike color.
         bounds.Update(boundsXOffset, boundsYOffset, boundsWidth, boundsHeight);
         this.imageoffsetxRef.UpdateIfChanged(imageoffsetx);
         this.imageoffsetyRef.UpdateIfChanged(imageoffsety);

@@ -92,4 +92,18 @@ public class SlideAnimationTests {
 		((GUIObject)star).active = false;
 		Assert.False(inspector.active);
 	}
+
+	[Fact]
+	public void GUIAnimationOnAnObjectWithoutBoundsStillTakesNodeChanges() {
+		GuiScene.Boot();
+		GUIEd_Screen menu = GuiScene.Screen("Menu");
+		GUIEd_Object panel = GuiInput.Obj(menu, "Panel", 0, 0, 400, 400);
+		GuiScene.Start(menu);
+		Neuron dot = panel._object.add("<uiobj name=\"Dot\" zdepth=\"3\"><animation name=\"pulse\"/></uiobj>");
+		dot.message(Extensions.CreateMessage("initialise", "down"));
+
+		dot.setValue("zdepth", 7.0);
+		Engine.Step(0.1f);
+		Assert.Equal(7f, GameObject.Find("Dot").GetComponent<GUIAnimationComponent>().zDepth);
+	}
 }
