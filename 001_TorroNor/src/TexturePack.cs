@@ -42,6 +42,8 @@ public class TexturePack : MonoBehaviour {
 			if (nameValue.Length != 2)
 			{
 				Debug.LogError("Texture Pack Parse Error: " + texture.name);
+				count--;
+				continue;
 			}
 			string name = nameValue[0].Trim();
 			string rectString = nameValue[1].Trim();
@@ -50,7 +52,7 @@ public class TexturePack : MonoBehaviour {
 			float y;
 			float w;
 			float h;
-			if(!float.TryParse(rectParameters[0],out x) || !float.TryParse(rectParameters[1],out y) || !float.TryParse(rectParameters[2],out w) || !float.TryParse(rectParameters[3],out h))
+			if(rectParameters.Length < 4 || !float.TryParse(rectParameters[0],out x) || !float.TryParse(rectParameters[1],out y) || !float.TryParse(rectParameters[2],out w) || !float.TryParse(rectParameters[3],out h))
 			{
 				// The count starts from all split lines, including the empty ones, so it can
 				// exceed the number of stored rects.

@@ -60,4 +60,14 @@ public class ImageTests {
 		packed._object.texturePackImage = "b";
 		Assert.Equal(new Vector3(16, 16, 0), MeshOf(packed).vertices[1]);
 	}
+
+	[Fact]
+	public void APackMapSkipsALineWithoutAnEqualsSign() {
+		GuiScene.Boot();
+		TexturePack pack = new GameObject("pack").AddComponent<TexturePack>();
+		pack.texture = Texture("atlas", 128, 128);
+		pack.map = new TextAsset("# atlas\na = 0 0 64 32");
+		Assert.True(pack.Init());
+		Assert.Equal(new[] { "a" }, pack.GetNames());
+	}
 }
