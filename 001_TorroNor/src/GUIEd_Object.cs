@@ -724,8 +724,7 @@ public class GUIEd_Object : MonoBehaviour
 
 	private void Update()
 	{
-		if (Application.isPlaying)
-			UpdateNodeValues();
+		UpdateNodeValues();
 	}
 
 	/// <summary>
@@ -825,7 +824,7 @@ public class GUIEd_Object : MonoBehaviour
 		UpdateFloatNeuron("textscale", ref _textscale, ref textscale);
 		UpdateFloatNeuron("textrotation", ref _textrotation, ref textrotation);
 		UpdateStringNeuron("textfont", ref _textfont, textfont == null ? string.Empty : textfont.name);
-		UpdateFontPackNeuron("fontpack",ref _fontPack,ref fontPack);
+		UpdateFontPackNeuron("textfont",ref _fontPack,ref fontPack);
 		UpdateStringNeuron("textalign", ref _textalign, textalign.ToString().ToLower());
 		UpdateStringNeuron("textanchor", ref _textanchor, textanchor.ToString().ToLower());
 		UpdateStringNeuron("textfitting", ref _textfitting, textfitting.ToString().ToLower());
@@ -836,7 +835,7 @@ public class GUIEd_Object : MonoBehaviour
 		// imagedata
 		{
 			UpdateImageNeuron("image", ref _image, ref image);
-            UpdateTexturePackNeuron("texturePack", ref _texturePack, ref texturePack);
+            UpdateTexturePackNeuron("pack", ref _texturePack, ref texturePack);
             UpdateTexturePackIndexNeuron("texturePackIndex", ref _texturePackIndex, ref texturePackIndex);
             UpdateStringNeuron("imagefitting", ref _imagefitting, imagefitting.ToString().ToLower());
 			UpdateStringNeuron("imageanchor", ref _imageanchor, imageanchor.ToString().ToLower());
@@ -930,7 +929,8 @@ public class GUIEd_Object : MonoBehaviour
         _object.SetTexturePackAsset(curr);
 		_object.getNeuron(neuronPath).Text = curr == null ? string.Empty : curr.name;
 
-        RemapTextureIndex( curr);
+        if (curr != null)
+            RemapTextureIndex( curr);
 
 		old = curr;
 

@@ -64,6 +64,10 @@ public class EditorPreviewTests {
 		Assert.True(screens[0].gameObject.active);
 		Assert.False(screens[1].gameObject.active);
 		Assert.Equal(new Rect(100, 50, 200, 100), buttons[0]._object.screenBounds);
+		// an inspector edit reaches the previewed object
+		buttons[0].xoffset = 150;
+		Engine.Step(0.1f);
+		Assert.Equal(new Rect(150, 50, 200, 100), buttons[0]._object.screenBounds);
 
 		// a resize rebuilds the preview a second after the last change
 		Screen.width = 1000;

@@ -70,4 +70,24 @@ public class ImageTests {
 		Assert.True(pack.Init());
 		Assert.Equal(new[] { "a" }, pack.GetNames());
 	}
+
+	[Fact]
+	public void APackClearedWhileAClipPlaysLeavesTheObjectWithoutIt() {
+		GuiScene.Boot();
+		TexturePack pack = new GameObject("pack").AddComponent<TexturePack>();
+		pack.texture = Texture("atlas", 128, 128);
+		pack.map = new TextAsset("a = 0 0 64 32");
+		GUIEd_Screen screen = GuiScene.Screen("Images");
+		GUIEd_Object packed = GuiScene.Obj(screen, "packed", o => { o.texturePack = pack; o.fontPack = GuiScene.Font; o.guiAnimation = new AnimationClip { name = "fade", length = 1f }; });
+		GuiScene.Start(screen);
+
+		packed.OnPlayAnimation();
+		packed.texturePack = null;
+		packed.fontPack = null;
+		packed.imageoffsetx = 5;
+		Engine.Step(0.1f);
+		Assert.Equal("", packed._object.getText("pack"));
+		Assert.Equal("", packed._object.getText("textfont"));
+		Assert.Equal(5, packed._object.getNumber("imageoffsetx"));
+	}
 }
