@@ -198,7 +198,7 @@ public class GUIColor : Neuron {
 		// Only recompute the color data if we should be changing it
 		if(_refreshEnabled)
 		{
-			if(changePath.Contains("hash"))
+			if(changePath.Contains("hash") && this.hash != GUIColor.ColorToHash(this._color))
 			{
 				this.SetColorFromHash();
 				// The hash is reapplied to the channels, then _color is re-read from them without

@@ -20,8 +20,10 @@ public class GUITextStyle : NeuronEx {
         this.VerifyProperty("glowend", 0.7);
 
         this.VerifyColor("outlineColor");
-        // The glow colour starts at half alpha on this node.
-        this.VerifyColor("glowColor").a = 0.5f;
+        // A glow colour the node lacks starts at half alpha.
+        if (tryGetChild("glowColor") == null) {
+            this.VerifyColor("glowColor").a = 0.5f;
+        }
     }
 
     private GUIColor VerifyColor(string name) {
@@ -42,7 +44,7 @@ public class GUITextStyle : NeuronEx {
         }
         else
         {
-            int index = _materials.FindIndex((Material obj) => { return obj.name == material.name; });
+            int index = _materials.FindIndex((Material obj) => { return obj != null && obj.name == material.name; });
             if (index >= 0)
             {
                 _materials.RemoveAt(index);

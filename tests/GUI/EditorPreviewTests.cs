@@ -77,4 +77,13 @@ public class EditorPreviewTests {
 		Assert.Equal(1000f, Facades<GUILayoutFacade>.Instance.ScreenWidth);
 		Assert.Empty(errors);
 	}
+
+	[Fact]
+	public void ATextStyleKeepsTheGlowColourItIsGiven() {
+		GuiScene.Boot();
+		GUIEd_TextStyle style = new GameObject("Glow").AddComponent<GUIEd_TextStyle>();
+		style.glowColor = Color.red;
+		style.Refresh();
+		Assert.Equal(Color.red, ((GUIColor)style._style.getChild("glowColor")).color);
+	}
 }
