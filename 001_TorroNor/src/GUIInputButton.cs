@@ -7,8 +7,8 @@ public class GUIInputButton : NeuronEx
 {
     private const int MOUSE_NONE = -1;
     private const int MOUSE_LEFT = 0;
-    private const int MOUSE_MIDDLE = 1;
-    private const int MOUSE_RIGHT = 2;
+    private const int MOUSE_MIDDLE = 2;
+    private const int MOUSE_RIGHT = 1;
 
     private GUIObject               _guiObject;
     public GUIEd_Object             _editorObject;

@@ -182,6 +182,24 @@ public class ButtonInputTests {
 	}
 
 	[Fact]
+	public void TheRightButtonPressesAButtonAndTheMiddleOneDoesNot() {
+		GuiScene.Boot();
+		GUIEd_Screen menu = GuiScene.Screen("Menu");
+		ScreenLog log = menu.gameObject.AddComponent<ScreenLog>();
+		GuiInput.Obj(menu, "Play", 0, 0, 100, 100, o => { o.onPressEvents = GuiInput.ToScreen("Menu", "OnPlay"); o.dragOnHeld = false; });
+		GuiScene.Start(menu);
+
+		GuiInput.Mouse(50, 50, false);
+		foreach (int b in new[] { 2, 1 }) {
+			Input.SetMouseButton(b, true);
+			Engine.Step(0.1f);
+			Input.SetMouseButton(b, false);
+			Engine.Step(0.1f);
+			Assert.Equal(b == 2 ? new string[0] : new[] { "OnPlay" }, log.got);
+		}
+	}
+
+	[Fact]
 	public void DragOnHeldMovesAnObjectWithinItsParent() {
 		GuiScene.Boot();
 		GUIEd_Screen menu = GuiScene.Screen("Menu");
