@@ -55,7 +55,7 @@ public class GUILoader : XMLLoader
 		{
 			Debug.LogWarning("Could not add loaded GUI. Root node must be a ui object");
 			
-			Clear();
+			child.kill();
 			
 			return;
 		}

@@ -19,10 +19,12 @@ public class GUILoaderTests {
 				<GUILoader name=""partLoader"" value=""Layouts/Part"" parent=""/guiLayout/root/Loaded/panel"" isActive=""true""/>
 				<GUILoader name=""wrongLoader"" value=""Layouts/Other"" parent=""/guiLayout/root/Loaded/panel"" isActive=""true""/>
 			</GUILoader>
-			<GUILoader name=""wrongLoader"" value=""Layouts/Part"" create=""self"" parent=""/guiLayout/root"" isActive=""true""/>", "EN_UK", () => {
+			<GUILoader name=""wrongLoader"" value=""Layouts/Part"" create=""self"" parent=""/guiLayout/root"" isActive=""true""/>
+			<GUILoader name=""plainLoader"" value=""Layouts/Plain"" create=""self"" parent=""/guiLayout/root"" isActive=""true""/>", "EN_UK", () => {
 			Resources.Add("Layouts/Dock", new TextAsset(DockLayout));
 			Resources.Add("Layouts/Part", new TextAsset(PartLayout));
 			Resources.Add("Layouts/Other", new TextAsset(DockLayout.Replace("Loaded", "Other")));
+			Resources.Add("Layouts/Plain", new TextAsset(@"<node name=""plain""/>"));
 			Application.RegisterLogCallback((text, stack, type) => { if (type != LogType.Log) warnings.Add(text); });
 		});
 
@@ -37,11 +39,13 @@ public class GUILoaderTests {
 		Assert.Same(part, ((GUILoader)root.getNeuron("dockLoader/partLoader")).Root);
 		Assert.Equal(new Rect(105, 105, 100, 10), part.screenBounds);
 
-		// a ui object where a dock belongs, and a dock under a ui object, are dropped
+		// a ui object where a dock belongs, a dock under a ui object, and a root that is no ui object are dropped
 		Assert.Null(GuiScene.Layout.getChild("root").tryGetChild("part"));
+		Assert.Null(GuiScene.Layout.getChild("root").tryGetChild("plain"));
 		Assert.Null(panel.tryGetChild("Other"));
 		Assert.Equal(new[] {
 			"Could not add loaded GUI. Root node must NOT be a screen dock if parent IS a ui object",
-			"Could not add loaded GUI. Root node must be a screen dock if parent is NOT a ui object." }, warnings);
+			"Could not add loaded GUI. Root node must be a screen dock if parent is NOT a ui object.",
+			"Could not add loaded GUI. Root node must be a ui object" }, warnings);
 	}
 }
