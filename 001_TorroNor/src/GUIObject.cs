@@ -741,7 +741,8 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 		{
 			// With no group the raw bounds are returned as pixels, with no units or anchors
 			// applied.
-			return screenRect;
+			_screenBounds = screenRect;
+			return _screenBounds;
 		}
 	}
 
@@ -897,7 +898,7 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 		if (ignoreList == null)
 			return false;
 		
-		string[] splitString = ignoreList.Text.Split(new char[]{','});
+		string[] splitString = ignoreList.Text.Split(new char[]{','}, System.StringSplitOptions.RemoveEmptyEntries);
 		
 		foreach (string str in splitString)
 		{

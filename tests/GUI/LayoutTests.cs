@@ -47,9 +47,10 @@ public class LayoutTests {
 		GUIEd_Object docked = GuiScene.Obj(holder, "docked", o => { o.right = true; o.bottom = true; o.anchorModeH = o.anchorModeV = AnchorMode.Dock; o.xoffset = 10; o.yoffset = 5; });
 		GUIEd_Object locked = GuiScene.Obj(holder, "locked", o => { o.height = 50; o.lockaspect = GUIAnchor.LockAspect.Horizontal; o.lockratio = 2; });
 		GuiScene.Start(screen);
-		// from layout XML: a missing mode means centre; an unknown unit means (floored) pixels
+		// from layout XML: a missing mode means centre; an unknown unit means (floored) pixels; an
+		// empty entry in the ignore list ignores no change
 		GUIObject xml = holder._object.add(@"<uiobj name=""xml""><rect name=""bounds"" xoffset=""0"" yoffset=""0.5"" width=""20"" height=""10"" yoffsetunit=""Percent""/>
-			<anchor name=""anchor"" left=""true"" right=""true""/></uiobj>") as GUIObject;
+			<anchor name=""anchor"" left=""true"" right=""true""/><node name=""ignoreList"" value=""colour,""/></uiobj>") as GUIObject;
 		xml.message(Extensions.CreateMessage("initialise", "down"));
 
 		Assert.Equal(new Rect(110, 100, 20, 10), both._object.screenBounds);
@@ -65,5 +66,10 @@ public class LayoutTests {
 		Assert.Equal(new Rect(490, 100, 20, 10), xml.screenBounds);
 		both._object.anchor.left = false;
 		Assert.Equal(new Rect(770, 100, 20, 10), both._object.screenBounds);
+
+		// an object under no ui group reads its rect as pixels, each time
+		GUIObject loose = GuiScene.Layout.add(@"<uiobj name=""loose""><rect name=""bounds"" xoffset=""1"" yoffset=""2"" width=""3"" height=""4""/></uiobj>") as GUIObject;
+		Assert.Equal(new Rect(1, 2, 3, 4), loose.screenBounds);
+		Assert.Equal(new Rect(1, 2, 3, 4), loose.screenBounds);
 	}
 }
