@@ -912,8 +912,6 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 	
 	public override bool onChange(string changePath)
 	{
-		base.onChange(changePath);
-		
 		//	We need to wait for initialise before reacting to changes
 		if (!CheckFlag(GuiObjectFlags.HasInitialised))
 		{
@@ -924,6 +922,9 @@ public sealed class GUIObject : NeuronEx, IGUIObject
 		
 		// Every accepted change marks the bounds stale, even if it has nothing to do with layout.
 		_screenBoundsDirty = true;
+		// Registered nodes (a scroll area on its container and contents) are told after that, so
+		// they read the new bounds.
+		base.onChange(changePath);
 		
 		//	Handle changing visibility
 		

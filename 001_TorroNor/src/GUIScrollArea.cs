@@ -319,17 +319,14 @@ Debug.LogWarning( "THREE: _scrollOffsetX - " + _scrollOffset.x + ", _scrollOffse
         _camera.orthographicSize = (Facades<GUILayoutFacade>.Instance.ScreenHeight * 0.5f)
                                     * (_camera.pixelRect.height / Facades<GUILayoutFacade>.Instance.ScreenHeight);
 		
-		// Unity can clamp pixelRect to the screen; any difference from the size asked for means
-		// the root position has to be worked out again.
+		// Unity can clamp pixelRect to the screen; the root position is worked out again each time,
+		// for the bounds as they are now and any difference from the size asked for.
 		float yError = height - _camera.pixelRect.height;
 		float width_adjust = width - _camera.pixelRect.width;
 		
-		if ( yError != 0 || width_adjust != 0 )
-		{
-	        // The camera size has been reduced, and does not totally fill the original calculated screen area
-	        // reposition the camera to fill
-	        CalculateRootPosition(width_adjust, yError);
-		}
+		// If the camera size has been reduced, and does not totally fill the original calculated screen area,
+		// this repositions the camera to fill
+		CalculateRootPosition(width_adjust, yError);
 
         _camera.transform.position = _rootPosition + _scrollOffset;
         _scrollCameraRect = new Rect(x, ytop, width, height);
@@ -470,14 +467,14 @@ Debug.LogWarning( "THREE: _scrollOffsetX - " + _scrollOffset.x + ", _scrollOffse
     {
         if (direction.y != 0)
         {
-            // If VerticalSize is 0 this divides by zero and the percentage becomes NaN.
-            float percentage = 1 - Mathf.Abs(Mathf.Clamp(_scrollOffset.y + direction.y, -VerticalSize, 0) / VerticalSize);
+            // With nothing to scroll (VerticalSize 0) the percentage is 1, the top.
+            float percentage = VerticalSize == 0 ? 1 : 1 - Mathf.Abs(Mathf.Clamp(_scrollOffset.y + direction.y, -VerticalSize, 0) / VerticalSize);
             SetYPercentage(percentage, SetPercentageOptions.UpdateScrollbarY);
         }
 
         if (direction.x != 0)
         {
-            float percentage = 1 - Mathf.Abs(Mathf.Clamp(_scrollOffset.x + direction.x, 0, HorizontalSize) / HorizontalSize);
+            float percentage = HorizontalSize == 0 ? 1 : 1 - Mathf.Abs(Mathf.Clamp(_scrollOffset.x + direction.x, 0, HorizontalSize) / HorizontalSize);
             SetXPercentage(percentage, SetPercentageOptions.UpdateScrollbarX);
             Debug.Log("Horiz: " + HorizontalSize + ", Offset: " + _scrollOffset.x + ", Percent: " + percentage);
         }

@@ -43,9 +43,9 @@ public class DragScrollTextfieldTests {
 		Assert.Equal(50f, knob.bounds.xoffset);
 	}
 
-	// a scroll box at (x, 100) showing 200 x 200 of 200 x 600 contents, with an XML-built button 300 down the contents
-	static GUIScrollArea ScrollList(GUIObject parent, float x, string name) {
-		Add(parent, "<uiobj name=\"ScrollContents\">" + Rect(x, 100, 200, 600) +
+	// a scroll box at (x, 100) showing 200 x 200 of 200 x h contents, with an XML-built button 300 down the contents
+	static GUIScrollArea ScrollList(GUIObject parent, float x, string name, float h = 600) {
+		Add(parent, "<uiobj name=\"ScrollContents\">" + Rect(x, 100, 200, h) +
 			"<uiobj name=\"Item\">" + Rect(0, 300, 200, 50) + "<button name=\"button\" relay=\"tick\"><sequence name=\"onPress\"><node name=\"0\">" +
 			"<synapse name=\"sendMessageToScreen\" target=\"/guiLayout\" screen=\"Menu\" unityMessage=\"OnPlay\"/></node></sequence></button></uiobj></uiobj>");
 		Add(parent, "<uiobj name=\"Box\">" + Rect(x, 100, 200, 200) + "<uiobj name=\"Container\">" + Rect(0, 0, 200, 200) +
@@ -80,10 +80,20 @@ public class DragScrollTextfieldTests {
 		Assert.Empty(errors);
 
 		// each scroll area has its own band of world X, ten screen widths apart
-		ScrollList(list2._object, 400, "scroll2");
+		GUIScrollArea scroll2 = ScrollList(list2._object, 400, "scroll2", 200);
 		Camera cam2 = Facades<GUIRenderFacade>.Instance.GetCamera("scroll2scrollCamera");
 		Assert.Equal(10240 - 512 + 100 + 100, cam.transform.position.x);
 		Assert.Equal(20480 - 512 + 100 + 400, cam2.transform.position.x);
+
+		// contents that fit their box stay put when shifted
+		Vector3 at = cam2.transform.position;
+		scroll2.message("<Neuron name=\"shiftX\" value=\"10\"/>");
+		scroll2.message("<Neuron name=\"shiftY\" value=\"-10\"/>");
+		Assert.Equal(at, cam2.transform.position);
+		// the camera follows its contents when they move
+		((GUIObject)list._object.getChild("ScrollContents")).bounds.xoffset += 50;
+		Assert.Equal(new Rect(150, 468, 200, 200), cam.pixelRect);
+		Assert.Equal(10240 - 512 + 100 + 150, cam.transform.position.x);
 	}
 
 	static void Type(string text, KeyCode key = 0) {
