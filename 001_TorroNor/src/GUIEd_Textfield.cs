@@ -57,6 +57,7 @@ public class GUIEd_Textfield : MonoBehaviour
   {
     deselectedState.text = _originalDeselectedText;
     Text = _originalSelectedText;
+    _caratPosition = Text.Length;
     // Clear always goes back to the deselected look and leaves entry mode unchanged.
     ApplyState(deselectedState);
     ApplyTextState(deselectedState);

@@ -152,5 +152,11 @@ public class DragScrollTextfieldTests {
 		GuiInput.Click(600, 600);
 		Assert.Equal("S-IB", text.deselectedState.text);
 		Assert.Equal(new[] { "OnSignal", "OnSignal" }, log.got);
+
+		// a field cleared during an entry takes the next key into its original text
+		GuiInput.Click(150, 120);
+		text.Clear();
+		Type("a");
+		Assert.Equal("A", label._object.guiText);
 	}
 }
