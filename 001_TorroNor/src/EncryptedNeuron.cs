@@ -31,7 +31,7 @@ public class EncryptedNeuron : Neuron {
 		if(messageItem.getName() == "setData") {
 			encrypted = encryptStringToBytes_AES(messageItem.getChild("data").getValue().getText(),rijndael.Key, rijndael.IV);
 		} else if(messageItem.getName() == "getData") {
-			resultItem.merge("<Neuron><Neuron name=\"data\" value=\"" + decryptStringFromBytes_AES(encrypted, rijndael.Key, rijndael.IV) + "\" /></Neuron>");
+			resultItem.merge("<Neuron><Neuron name=\"data\" value=\"" + System.Security.SecurityElement.Escape(decryptStringFromBytes_AES(encrypted, rijndael.Key, rijndael.IV)) + "\" /></Neuron>");
 		}
 	}
 
@@ -44,13 +44,12 @@ public class EncryptedNeuron : Neuron {
 	}
 
 	/// <summary>
-	/// Null or empty plaintext throws, so an empty string cannot be stored. The output is the
-	/// text's UTF-8 bytes padded up to whole 16-byte blocks, always adding padding: 5 bytes give
-	/// 16, 16 bytes give 32.
+	/// Null plaintext throws. The output is the text's UTF-8 bytes padded up to whole 16-byte
+	/// blocks, always adding padding: 0 or 5 bytes give 16, 16 bytes give 32.
 	/// </summary>
 	static byte[] encryptStringToBytes_AES(string plainText, byte[] Key, byte[] IV) {
 		// Check arguments.
-		if (plainText == null || plainText.Length <= 0) {
+		if (plainText == null) {
 			throw new ArgumentNullException("plainText");
 		}
 		if (Key == null || Key.Length <= 0) {

@@ -108,6 +108,15 @@ public class NodeScriptsTests {
 		Assert.DoesNotContain("hello", vault.serialize());
 	}
 
+	[Fact]
+	public void EncryptedNeuronStartsEmptyAndAnswersMarkupInItsDataAsText() {
+		Scene.Fresh();
+		EncryptedNeuron vault = (EncryptedNeuron)Neuron.generate(@"<EncryptedNeuron name=""vault""/>");
+		Assert.Equal("", vault.getData());
+		vault.message(@"<Neuron name=""setData"" data=""say &quot;hi&quot; &lt;b/&gt; &amp; go""/>");
+		Assert.Equal(@"say ""hi"" <b/> & go", vault.message(@"<Neuron name=""getData""/>").getText("data"));
+	}
+
 	enum Mood { Calm, Angry, Bored }
 
 	class Moods : StateMachine {
