@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TorroNor;
 using LUFAPI;
 using UnityEngine;
@@ -181,7 +182,7 @@ public class ApparelItem : Neuron
 		// The IsO tag holds IsLocked, not an owned flag, and load never reads it.
 		saveStr += "<IsO>" + this.IsLocked + "</IsO>";
 		// The alpha is written here, but load always sets it back to 1.
-		saveStr += "<c>" + this.Color.r + "," + this.Color.g + "," + this.Color.b + "," + this.Color.a + "</c>";
+		saveStr += "<c>" + this.Color.r.ToString(CultureInfo.InvariantCulture) + "," + this.Color.g.ToString(CultureInfo.InvariantCulture) + "," + this.Color.b.ToString(CultureInfo.InvariantCulture) + "," + this.Color.a.ToString(CultureInfo.InvariantCulture) + "</c>";
 
 		saveStr += "<l>" + this.location + "</l>";
 		// Strips the common location prefix, so each location is stored relative to the value
@@ -215,9 +216,9 @@ public class ApparelItem : Neuron
 
 		// Needs at least three comma-separated parts, otherwise indexing throws.
 		string[] comps = data.getText("c").Split(","[0]);
-		this.Color = new Color(float.Parse(comps[0]),
-		                       float.Parse(comps[1]),
-		                       float.Parse(comps[2]),
+		this.Color = new Color(float.Parse(comps[0], CultureInfo.InvariantCulture),
+		                       float.Parse(comps[1], CultureInfo.InvariantCulture),
+		                       float.Parse(comps[2], CultureInfo.InvariantCulture),
 		                       1.0f);
 		
 		this.location = data.getText("l");

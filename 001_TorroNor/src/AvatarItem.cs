@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TorroNor;
 using LUFAPI;
 using UnityEngine;
@@ -84,7 +85,7 @@ public class AvatarItem : Neuron
 		
 		foreach(ApparelItem ap in apparelItems)
 		{
-			ap.Initialise(girl);
+			if(ap != null) ap.Initialise(girl);
 		}
 
 		
@@ -136,7 +137,7 @@ public class AvatarItem : Neuron
 			}
 		}
 		
-		if(Face.mesh != null)
+		if(Face != null && Face.mesh != null)
 		{
 			// Assigning the material array replaces the face mesh's materials as a whole, one per
 			// face part.
@@ -159,7 +160,7 @@ public class AvatarItem : Neuron
 	
 	public void updateFaceColors()
 	{
-		if(Face.mesh == null)
+		if(Face == null || Face.mesh == null)
 		{
 			Debug.LogWarning("updateFaceColors: Face's mesh is not set");
 			return;
@@ -202,7 +203,7 @@ public class AvatarItem : Neuron
 		skinColor = _color;
 		foreach (ApparelItem _item in apparelItems)
 		{
-			_item.setSkinColor(skinColor);
+			if(_item != null) _item.setSkinColor(skinColor);
 		}
 		// Throws if Initialise has not run, because faceMeshMaterials would then be null.
 		foreach (Material _mat in faceMeshMaterials)
@@ -274,7 +275,7 @@ public class AvatarItem : Neuron
 		string[] comps = col.Text.Split(","[0]);
 		// Saved components are floats from 0 to 1 and are scaled to bytes, so 0.5 becomes 127
 		// after truncation; alpha is always 255.
-		parent.add("<color name=\"" + name + "\" r=\"" + (int)(float.Parse (comps[0]) * 255) + "\" g=\"" + (int)(float.Parse (comps[1]) * 255) + "\" b=\"" + (int)(float.Parse (comps[2]) * 255) + "\" a=\"255\" byte=\"True\"/>");
+		parent.add("<color name=\"" + name + "\" r=\"" + (int)(float.Parse (comps[0], CultureInfo.InvariantCulture) * 255) + "\" g=\"" + (int)(float.Parse (comps[1], CultureInfo.InvariantCulture) * 255) + "\" b=\"" + (int)(float.Parse (comps[2], CultureInfo.InvariantCulture) * 255) + "\" a=\"255\" byte=\"True\"/>");
 	}
 	
 	public static string ExtractNumbers(string expr)
@@ -344,15 +345,15 @@ public class AvatarItem : Neuron
 	}
 
 	private string col(Color _col){
-		return _col.r + "," + _col.g + "," + _col.b + "," + _col.a;
+		return _col.r.ToString(CultureInfo.InvariantCulture) + "," + _col.g.ToString(CultureInfo.InvariantCulture) + "," + _col.b.ToString(CultureInfo.InvariantCulture) + "," + _col.a.ToString(CultureInfo.InvariantCulture);
 	}
 	
 	private Color col(string _col){
 		string[] comps = _col.Split(","[0]);
-		return new Color(float.Parse(comps[0]),
-		                 float.Parse(comps[1]),
-		                 float.Parse(comps[2]),
-		                 float.Parse(comps[3]));
+		return new Color(float.Parse(comps[0], CultureInfo.InvariantCulture),
+		                 float.Parse(comps[1], CultureInfo.InvariantCulture),
+		                 float.Parse(comps[2], CultureInfo.InvariantCulture),
+		                 float.Parse(comps[3], CultureInfo.InvariantCulture));
 	}
 
 	// debug calls

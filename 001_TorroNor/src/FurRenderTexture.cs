@@ -9,12 +9,16 @@ public class FurRenderTexture : MonoBehaviour {
 	
 	/// <summary>
 	/// One instance per pet; the GameObject name must parse to a pet, and a second one for the same
-	/// pet throws.
+	/// pet throws while the first lives. Each removes itself when destroyed.
 	/// </summary>
 	public static Dictionary<Pet.EPet,FurRenderTexture> Instance = new Dictionary<Pet.EPet,FurRenderTexture>(3);
 	
 	void Start() {
 		Instance.Add(Pet.StringToEPet(name), this);
+	}
+	
+	void OnDestroy() {
+		Instance.Remove(Pet.StringToEPet(name));
 	}
 	
 	public bool AddCutaway(float x, float y) {

@@ -152,9 +152,10 @@ public class Girl : MonoBehaviour
 		Initialise();
 		
 		
-		// A custom avatar is only used when signed in; otherwise a fixed default is shown.
+		// A custom avatar is only used when signed in; otherwise a fixed default is shown. Signed in
+		// while no custom avatar has loaded, a random one is shown.
 		if (avatarName == "Custom" && !LegoAPI.Instance.IsSignedIn) {  SetAvatar("Nina");  }
-		else if (avatarName == string.Empty || avatarName == "Custom") SetAvatar("Random");
+		else if (avatarName == string.Empty || (avatarName == "Custom" && avatarFacade["Custom"] == null)) SetAvatar("Random");
 		else SetAvatar(avatarName);
 		
 	}
@@ -229,7 +230,7 @@ public class Girl : MonoBehaviour
 		// Apparel index i is used directly as slot index, so apparelItems must follow the slot
 		// order.
 		for( int i = 0; i < avatar.apparelItems.Count; i++ ) {
-			updateBodyPartMeshMaterial( i, avatar.apparelItems[i] );
+			if( avatar.apparelItems[i] != null ) updateBodyPartMeshMaterial( i, avatar.apparelItems[i] );
 		}
 		
 		updateSkinTone( avatar.skinColor );
@@ -301,13 +302,13 @@ public class Girl : MonoBehaviour
 	
 	
 	/// <summary>
-	/// Despite the name, this matches exact names only, searching the whole hierarchy depth first.
+	/// Matches every name that includes the given text, searching the whole hierarchy depth first.
 	/// </summary>
 	private void findAllChildrenWhosNameIncludes( Transform root, string name, ref List<GameObject> ret )
 	{
 		foreach( Transform t in root ) 
 		{
-			if( t.gameObject.name == name ) {
+			if( t.gameObject.name.Contains( name ) ) {
 				ret.Add( t.gameObject );
 			}
 			
@@ -333,8 +334,8 @@ public class Girl : MonoBehaviour
 	
 	public void setHairAccessory( string accessoryName )
 	{
-		// Every accessory named exactly A_ is hidden before the chosen one is shown; an empty name
-		// leaves all of them hidden.
+		// Every accessory whose name includes A_ is hidden before the chosen one is shown; an empty
+		// name leaves all of them hidden.
 		activateBodyPart( "A_", false );
 		avatar.hairAccessoryName = accessoryName;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -110,6 +111,68 @@ public class StagingTests {
 			Assert.Equal("Stephanie", customer.avatarName);
 		}
 		Assert.Same(Facades<AvatarFacade>.Instance["Stephanie"], customer.avatar);
+	}
+
+	[Fact]
+	public void AnAvatarSavedAndLoadedUnderADecimalCommaKeepsItsColoursAndAGirlStartingSignedInWearsIt() {
+		StoryScene.Arrive();
+		AvatarItem nina = GameObject.Find("PCWorker").GetComponent<Girl>().avatar;
+		nina.Hair.Color = new Color(0.5f, 0.25f, 0.75f, 1f);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // 0,5
+		try {
+			StoryScene.server.User = "tester";
+			StoryScene.server.SetState("tester", "common", "0", "0", "<save>" + nina.saveString() + "</save>");
+			Facades<UserAccountFacade>.Instance.CheckLogIn();
+			StoryScene.Settle();
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
+		AvatarItem custom = Facades<AvatarFacade>.Instance["Custom"];
+		Assert.Equal(nina.Hair.Color, custom.Hair.Color);
+		Assert.Equal(nina.skinColor, custom.skinColor);
+
+		// a girl meant to wear the custom avatar who starts once it has loaded wears it
+		Girl mine = StoryScene.Girl("Mine", "Custom");
+		Engine.Step(Player.FRAME);
+		Assert.Same(custom, mine.avatar);
+	}
+
+	[Fact]
+	public void AGirlDressesInAnAvatarLackingAPartAndWearsOneHairAccessoryAtATime() {
+		StoryScene.Arrive();
+		Facades<AvatarFacade>.Instance.avatars.add("<AvatarItem name=\"Barefoot\"><color name=\"skin\" r=\"255\" g=\"220\" b=\"190\" a=\"255\" byte=\"true\"/>"
+			+ "<ApparelItem name=\"hair\" bodyPart=\"0\" mesh=\"1\" material=\"1\"/><ApparelItem name=\"top\" bodyPart=\"1\" mesh=\"1\" material=\"1\"/>"
+			+ "<ApparelItem name=\"bottom\" bodyPart=\"2\" mesh=\"1\" material=\"1\"/><ApparelItem name=\"face\" bodyPart=\"4\" mesh=\"1\" material=\"1\"/>"
+			+ "<node name=\"face_eyes\" material=\"1\"/><node name=\"face_cheek\" material=\"1\"/><node name=\"face_mouth\" material=\"1\"/></AvatarItem>");
+		Girl girl = StoryScene.Girl("Barefoot", "Barefoot");
+		GameObject bow = StoryScene.Go("A_Bow_1", girl.gameObject), star = StoryScene.Go("A_Starpin_1", girl.gameObject);
+		bow.AddComponent<SkinnedMeshRenderer>();
+		star.AddComponent<SkinnedMeshRenderer>();
+		Engine.Step(Player.FRAME);
+		Assert.True(girl.transform.Find("H_Loose_curl").gameObject.active);
+		Assert.True(girl.transform.Find("T_Body").gameObject.active);
+		Assert.False(bow.renderer.enabled); // the avatar wears no accessory
+
+		girl.setHairAccessory("A_Bow");
+		Assert.True(bow.active);
+		girl.setHairAccessory("A_Starpin");
+		Assert.False(bow.active);
+		Assert.True(star.active);
+	}
+
+	[Fact]
+	public void AFurTextureOfAReloadedSceneTakesThePlaceOfTheDestroyedOne() {
+		Engine.Reset();
+		FurRenderTexture.Instance.Clear();
+		GameObject unloaded = new GameObject("Cat");
+		unloaded.AddComponent<FurRenderTexture>();
+		Engine.Step(0.1f);
+		UnityEngine.Object.Destroy(unloaded);
+		Engine.Step(0.1f);
+		FurRenderTexture cat = new GameObject("Cat").AddComponent<FurRenderTexture>();
+		Engine.Step(0.1f);
+		Assert.Same(cat, FurRenderTexture.Instance[Pet.EPet.Cat]);
 	}
 
 	[Fact]
