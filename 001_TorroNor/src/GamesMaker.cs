@@ -129,7 +129,7 @@ public class GamesMaker : MonoBehaviour
 		public void SelectPet(string[] args) {
 				string pet = args[0];
 				Debug.Log("Looking for " + pet);
-				Transform p = getPet(pet).transform;
+				Transform p = transform.Find(string.Format("Pets/{0}", pet));
 				if (p == null) {
 						Debug.LogError("Could not find pet " + pet);
 						return;
