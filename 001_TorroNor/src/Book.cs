@@ -603,9 +603,10 @@ public class Book : MonoBehaviour
             _pet = GamesMaker.currentPetTransform.gameObject.GetComponent<Pet>();
         if (_pet == null)
             _pet = GamesMaker.currentPet;
-		// This loop has no yield, so it spins inside a single frame until a pet is found.
+		// Until a pet is found, the loop looks again once a frame.
 		while (_pet == null)
 		{
+			yield return null;
             if (GamesMaker.currentPetTransform != null)
                 _pet = GamesMaker.currentPetTransform.gameObject.GetComponent<Pet>();
             if (_pet == null)
@@ -1224,9 +1225,10 @@ public class Book : MonoBehaviour
 		GamesMaker.currentParlourItem.Hide();
 		scissors = GamesMaker.currentParlourItem.transform.GetChild(0);
 
-        // A fresh helper GameObject is created on every init, and only its rotation is used to
-        // steer the scissors.
-        scissorsLookAt = new GameObject().transform;
+        // The helper GameObject is created on the first init and kept; only its rotation is used
+        // to steer the scissors.
+        if (!scissorsLookAt)
+            scissorsLookAt = new GameObject().transform;
     }
 
 	float UpdateCutAndGroom()

@@ -130,4 +130,26 @@ public class TasksTests {
 		Assert.False(Looping("toothbrush"));
 		ParlourScene.NoErrors();
 	}
+
+	[Fact]
+	public void PlayingWhileNoPetIsChosenWaitsFrameByFrameUntilOneIs() {
+		ParlourScene.Arrive();
+		ParlourScene.Freestyle(Pet.EPet.Cat);
+		ParlourScene.Skip(0);
+		// the object chosen has no Pet script: there is no current pet
+		Parlour.Obj("Pets/Pony", GamesMaker.Instance.transform);
+		Facades<GameItemFacade>.Instance.SendMessage("Games Maker", "SelectPet", "Pony", "");
+		Assert.True(Pet == null);
+		// Cut And Groom played (on a thread, so a wait that never yields fails), then Cat chosen
+		System.Threading.Thread play = new System.Threading.Thread(() => ParlourScene.ToBook("OnPlay"));
+		play.Start();
+		bool returned = play.Join(5000);
+		Facades<GameItemFacade>.Instance.SendMessage("Games Maker", "SelectPet", "Cat", "");
+		play.Join();
+		Assert.True(returned);
+		Assert.Equal(0f, Pet.furLength);
+		Engine.Step(Player.FRAME);
+		Assert.Equal(0.2f, Pet.furLength);
+		ParlourScene.NoErrors();
+	}
 }
