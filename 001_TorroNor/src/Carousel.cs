@@ -57,8 +57,8 @@ public class Carousel : MonoBehaviour
 		wheel.transform.localEulerAngles = Vector3.zero;
 		InitItemsList();
 
-		// Hide all the current items
-		SetListVisibe(currentItems, false);
+		// Hide all the current items, unless the carousel starts shown
+		SetListVisibe(currentItems, !startHidden);
 
 		if (startHidden)
 		{
@@ -93,6 +93,9 @@ public class Carousel : MonoBehaviour
 				currentItems.Add(item);
 			}
 		}
+		// A list shorter than the selection starts again from its first item
+		if (_selectedIndex >= currentItems.Count)
+			_selectedIndex = 0;
 
 		expandVels = new List<Vector3>();
 		initialScales = new List<Vector3>();
@@ -108,16 +111,16 @@ public class Carousel : MonoBehaviour
 			currentItems[i].transform.localPosition = Vector3.back * radius * Mathf.Cos(i * radians) +
 					                                  Vector3.right * radius * Mathf.Sin(i * radians);
 			expandVels.Add(Vector3.one);
-			// This is the scale at rest, measured after reparenting. Update eases toward it (or
-			// 1.5 times it) and ResetScale restores it.
-			initialScales.Add(currentItems[i].transform.lossyScale);
+			// This is the local scale at rest, measured after reparenting. Update eases toward it
+			// (or 1.5 times it) and ResetScale restores it.
+			initialScales.Add(currentItems[i].transform.localScale);
 		}
 		
-		// Hide all the items, then show the current ones
+		// Hide all the items, then show the current ones if the carousel is visible
 		SetListVisibe(initialItems, false);
 		// Hiding every initial item first keeps filtered-out items hidden. Only then are the kept
-		// ones shown.
-		SetListVisibe(currentItems, true);
+		// ones shown, while the carousel is visible.
+		SetListVisibe(currentItems, visible);
 	}
 
 	void Update()
@@ -153,7 +156,7 @@ public class Carousel : MonoBehaviour
 			// A List indexer returns a copy of the struct, which cannot be passed by ref. The
 			// velocity is copied out here and stored back afterwards.
 			Vector3 vel = expandVels[i];
-			currentItems[i].transform.localScale = Vector3.SmoothDamp(currentItems[i].transform.lossyScale, 
+			currentItems[i].transform.localScale = Vector3.SmoothDamp(currentItems[i].transform.localScale, 
 			                                                 		  initialScales[i] * (enlargeItemOnRollover && i == selectedIndex ? 1.5f : 1.0f), 
 			                                                 		  ref vel, 0.1f, 999.0f, Time.deltaTime);
 			expandVels[i] = vel;

@@ -207,4 +207,28 @@ public class StagingTests {
 		carousel.Hide();
 		Assert.DoesNotContain(shown, r => r.enabled);
 	}
+
+	[Fact]
+	public void ACarouselThatStartsShownKeepsItsItemsShownAndSizedAndANarrowerListSelectsItsFirst() {
+		Engine.Reset();
+		Carousel carousel = new GameObject("Carousel").AddComponent<Carousel>();
+		carousel.startHidden = false;
+		carousel.initialItems = new[] { "Cat", "Dog", "Deer", "Rabbit" }.Select(n => {
+			GameObject item = new GameObject(n);
+			item.AddComponent<MeshRenderer>();
+			return item;
+		}).ToArray();
+		Engine.Step(0.1f);
+		carousel.transform.localScale = Vector3.one * 2; // grown once started: its items with it
+		carousel.Show();
+		Scene.Run(2f, Player.FRAME);
+		Assert.All(carousel.GetComponentsInChildren<MeshRenderer>(), r => Assert.True(r.enabled));
+		Assert.All(carousel.initialItems, i => Near(Vector3.one * 2, i.transform.lossyScale));
+
+		carousel.selectedIndex = 3;
+		carousel.InitItemsList(new System.Collections.Generic.List<Enum> { Pet.EPet.Dog, Pet.EPet.Deer });
+		Assert.Equal("Dog", carousel.selectedItem.name);
+		carousel.ResetScale();
+	}
+
 }
