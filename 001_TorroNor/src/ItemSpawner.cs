@@ -53,9 +53,9 @@ public class ItemSpawner : MonoBehaviour
 								float errorx = parlourItem.transform.localScale.y - parlourItem.transform.localScale.x;
 								float errorz = parlourItem.transform.localScale.z - parlourItem.transform.localScale.x;
 		
-								// This compares y−x with z−x, which reduces to y−z. For example,
-								// scale (1,2,2) gives 1 and 1 and still counts as uniform.
-								if (Mathf.Abs(errorx-errorz) > uniformScaleEpsilon)
+								// Both y and z must match x. For example, scale (1,2,2) is not
+								// uniform.
+								if (Mathf.Abs(errorx) > uniformScaleEpsilon || Mathf.Abs(errorz) > uniformScaleEpsilon)
 								{
 									removeParlourItemScale = false;
 								}
@@ -82,9 +82,9 @@ public class ItemSpawner : MonoBehaviour
 								if (removeParlourItemScale)
 								{
 										// The world scale captured before snapping is re-expressed
-										// in the item's new local axes, so a uniform item keeps
-										// its size under the locator's rotation.
-										itemScale = parlourItem.transform.InverseTransformDirection(itemScale);
+										// against the parent's scale (the item's own is one here),
+										// so a uniform item keeps its size under the locator.
+										itemScale = Vector3.Scale(itemScale, new Vector3(1f / parlourItem.transform.lossyScale.x, 1f / parlourItem.transform.lossyScale.y, 1f / parlourItem.transform.lossyScale.z));
 					          parlourItem.transform.localScale = itemScale;
 								}
 						}

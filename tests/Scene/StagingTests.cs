@@ -231,4 +231,18 @@ public class StagingTests {
 		carousel.ResetScale();
 	}
 
+	[Fact]
+	public void AnItemKeptAtItsUniformScaleTakesATurnedLocatorsPlaceAtItsOwnSize() {
+		Engine.Reset();
+		ParlourItem brush = Parlour.Tool("Toothbrush");
+		brush.transform.localScale = Vector3.one * 2;
+		ItemSpawner spawner = Parlour.Obj("Spawn", null, new Vector3(1, 0, 0)).AddComponent<ItemSpawner>();
+		spawner.transform.eulerAngles = new Vector3(0, 45, 0);
+		spawner.parlourItem = brush;
+		spawner.doMaintainUniformScale = true;
+		spawner.Show();
+		Near(Vector3.one * 2, brush.transform.localScale);
+		Near(spawner.transform.position, brush.transform.position);
+		Assert.True(brush.visible);
+	}
 }
