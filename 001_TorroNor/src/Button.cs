@@ -127,6 +127,10 @@ public class Button : MonoBehaviour
 		set
 		{
 			// Any hover or pressed look is cleared whenever the lock changes.
+			if (!hasInited)
+			{
+				Init();
+			}
 			_isLocked = value;
 			if (lockedState)
 			{

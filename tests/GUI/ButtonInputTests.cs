@@ -217,4 +217,22 @@ public class ButtonInputTests {
 		Assert.Equal(10.0, knob._object.getNumber("dragOverflowX"));
 		Assert.Equal(15.0, knob._object.getNumber("dragOverflowY"));
 	}
+
+	[Fact]
+	public void AButtonLockedBeforeItsFirstUpdateShowsLockedAndIgnoresTheMouse() {
+		GuiScene.Boot("<AudioFacade name=\"audio\"/>");
+		Library("over");
+		GUIEd_Screen menu = GuiScene.Screen("Menu");
+		GUIEd_Object buy = GuiInput.Obj(menu, "Buy", 0, 0, 100, 100);
+		foreach (string state in new[] { "Rollover", "Down", "Locked" }) GuiInput.Obj(buy, state, 0, 0, 100, 100);
+		GuiScene.Start(menu);
+		// the script arrives on the built object and is locked at once
+		Button button = buy.gameObject.AddComponent<Button>();
+		button.overSound = "over";
+		button.isLocked = true;
+		Assert.True(buy.transform.Find("Locked").GetComponent<GUIEd_Object>()._object.visible);
+		GuiInput.Mouse(50, 50, false);
+		Assert.False(buy.transform.Find("Rollover").GetComponent<GUIEd_Object>()._object.visible);
+		Assert.Empty(Sounds());
+	}
 }
