@@ -100,14 +100,14 @@ public class GameDataFacade : Neuron
 		for(int i=0; i<NUM_PETS_IN_SEQUENCE; i++)
 		{
 			int index;
-			// The check compares a list index with a pet value, not pet with pet. The loop needs
-			// at least 4 available pets, or RemoveAt empties the list and Range(0,0) returns an
-			// index that fails.
+			// The first pet is drawn again while it is the previous sequence's last pet. The loop
+			// needs at least 4 available pets, or RemoveAt empties the list and Range(0,0) returns
+			// an index that fails.
 			do
 			{
 				index = UnityEngine.Random.Range(0, availablePetsCopy.Count);
 			}
-			while(i == 0 && index == prevSeq);
+			while(i == 0 && availablePetsCopy[index] == prevSeq);
 			
 			petSequence[i] = availablePetsCopy[index];
 			// The chosen pet is removed so that no pet appears twice in one sequence.

@@ -130,6 +130,12 @@ public class ParlourItem : MonoBehaviour
 							_currentParticles = null;
 							return;
 					}
+					if (_currentParticles != null) {
+							// The system let go of gets its original rate back, and stops
+							// unless it is assigned again.
+							_currentParticles.emissionRate = _initialEmissionRate;
+							if (_currentParticles != value) _currentParticles.Stop();
+					}
 					_currentParticles = value;
 					// The original rate is saved and emission zeroed. Update then scales the saved
 					// rate by particleEmissionRate.

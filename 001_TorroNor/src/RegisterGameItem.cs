@@ -16,7 +16,12 @@ public class RegisterGameItem : MonoBehaviour
 	public void PlayAnimation(string animationName, OnAnimationComplete onComplete = null, float crossfadeTime = 0, float speed = 1)
 	{
 		_currentAnimation = animation[animationName];
-		if(!_currentAnimation) Debug.LogError("Animation " + animationName + " not found");
+		if(!_currentAnimation)
+		{
+			Debug.LogError("Animation " + animationName + " not found");
+			_playingAnimation = false;
+			return;
+		}
 		_currentAnimation.normalizedTime = 0;
 		_currentAnimation.speed = speed;
 		// A crossfade time of zero plays the clip at once; any other value blends over that many
