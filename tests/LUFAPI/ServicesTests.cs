@@ -4,6 +4,7 @@ using System.IO;
 using System.Security;
 using System.Threading;
 using System.Xml;
+using LUFAPI.application;
 using LUFAPI.net.request;
 using LUFAPI.net.stateservice;
 using StandIn;
@@ -225,6 +226,23 @@ namespace Tests.LUFAPI {
       Assert.Equal(3, Application.ExternalCalls.FindAll(c => c == "DebugLog( *********** CHECK SIGN IN ************* )").Count);
       Assert.Equal(1, notSignedIn);
       Assert.Equal(ESignedIn.NOT_SIGNED_IN, LegoAPI.Instance.isSignedIn);
+    }
+
+    // nothing listens on port 1: a friends service that cannot be reached fails the request
+    const string Unreachable = "http://127.0.0.1:1/friends";
+
+    [Fact]
+    public void AWithdrawThatCannotReachTheServiceFails() {
+      Menu();
+      Engine.Step(Player.FRAME);
+      Facades<UserAccountFacade>.Instance.CheckLogIn();
+      StoryScene.Settle();
+      ApplicationSettings.Instance.withdrawUrl = Unreachable;
+      int withdrawn = 0, failed = 0;
+      LegoAPI.Instance.WithdrawCurrency(5, () => withdrawn++, () => failed++);
+      StoryScene.Settle();
+      Assert.Equal(0, withdrawn);
+      Assert.Equal(1, failed);
     }
   }
 }

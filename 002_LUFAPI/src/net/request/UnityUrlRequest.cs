@@ -76,6 +76,7 @@ namespace LUFAPI.net.request {
         currentDownload.threadPriority = ThreadPriority.Low;
       } catch (System.Exception e) {
           raiseError(e.Message + " While creating URL/WWWForm.");
+          yield break;
       }
 
       if (ApplicationSettings.DO_DEBUG) {
@@ -105,7 +106,9 @@ namespace LUFAPI.net.request {
         }
       }
 
-      if(this.currentDownload.isDone == true) {
+      if(this.currentDownload.error != null) {
+        raiseError(this.currentDownload.error);
+      }else if(this.currentDownload.isDone == true) {
         raiseSuccess(nativeResult);
       }else{
         raiseError("not done");
@@ -120,18 +123,22 @@ namespace LUFAPI.net.request {
       try {
         if(this.SOAPEnvelope == null) {
           raiseError("Trying to call SOAP webservice with a NULL SOAPEnvelope");
+          yield break;
         }else{
           currentDownload = new WWW(this.Url, SOAPEnvelope.getBytes(), SOAPEnvelope.Headers);
           currentDownload.threadPriority = ThreadPriority.Low;
         }
       } catch (System.Exception e) {
         raiseError(e.Message);
+        yield break;
       }
 
       yield return currentDownload;
 
       try {
-        if(currentDownload.isDone == true) {
+        if(currentDownload.error != null) {
+          raiseError(currentDownload.error);
+        }else if(currentDownload.isDone == true) {
           raiseSuccess(this.soapEnvelope.getResult(System.Text.Encoding.UTF8.GetString(currentDownload.bytes)));
         }else{
           raiseError("not done");
