@@ -169,18 +169,15 @@ public class LegoAPI
     private void OnLoggedIn()
     {
 
-        // The balance and friends requests share the single tracked request, so when both are
-        // started back to back, only the friends list is the one Fail retries or reports.
+        // The balance, the friends list and the saved game share the single tracked request, so
+        // each is started once the one before it has succeeded or failed.
         GetBalance(new ReturnFunction(OnGetBallanceSuccess), new ReturnFunction(OnGetBallanceFail));
-
-        GetFriendshipList(new ReturnFunction(OnGetFriendshipListSuccess), new ReturnFunction(OnGetFriendshipListFail));
-
-        Facades<UserAccountFacade>.Instance.LoadGame();
 
     }
 
     private void OnGetBallanceSuccess()
     {
+        GetFriendshipList(new ReturnFunction(OnGetFriendshipListSuccess), new ReturnFunction(OnGetFriendshipListFail));
         UnityEngine.Debug.Log("----------Got ballance: "+currentBalance);
         Facades<GameDataFacade>.Instance.cash = currentBalance;
         MainMenu.Instance.doUpdateBallance = true;
@@ -188,6 +185,7 @@ public class LegoAPI
     private void OnGetBallanceFail()
     {
         UnityEngine.Debug.Log("----------Failed to get ballance");
+        GetFriendshipList(new ReturnFunction(OnGetFriendshipListSuccess), new ReturnFunction(OnGetFriendshipListFail));
     }
     /// <summary>
     /// Parsed lazily from xmlStringLoaded and cached. Because the cache is never cleared here, a
@@ -338,10 +336,8 @@ public class LegoAPI
                 case ELastRequest.DEPOSIT:
                     DepositCurrency(currentDeposit, onDepositSuccess, onDepositFail);
                     break;
-                // A failed friends list request is not reissued, but attempts is still raised, so
-                // it goes through the retry count without sending anything until the fail callback
-                // runs.
                 case ELastRequest.FRIENDSHIPLIST:
+                    GetFriendshipList(onFriendshipListSuccess, onFriendshipListFail);
                     break;
 
             }
@@ -988,6 +984,7 @@ public class LegoAPI
     private void OnGetFriendshipListSuccess()
     {
         Debug.Log("OnGetFriendshipListSuccess");
+        Facades<UserAccountFacade>.Instance.LoadGame();
 
         // An empty or null list is not an error here; the method returns without processing
         // anything.
@@ -1018,5 +1015,6 @@ public class LegoAPI
     private void OnGetFriendshipListFail()
     {
         Debug.LogError("--------------------------Friend Avatar data failed");
+        Facades<UserAccountFacade>.Instance.LoadGame();
     }
 }

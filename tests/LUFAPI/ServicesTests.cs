@@ -244,5 +244,20 @@ namespace Tests.LUFAPI {
       Assert.Equal(0, withdrawn);
       Assert.Equal(1, failed);
     }
+
+    [Fact]
+    public void AfterSignInTheBalanceAndTheFriendsListEachFailOnTheirOwnAndTheSavesStillLoad() {
+      server.SetState("tester", "parlour", "0", "0", "<save><Completed>true</Completed></save>");
+      ApplicationSettings.Instance.balanceUrl = ApplicationSettings.Instance.tokenUrl = Unreachable;
+
+      Facades<UserAccountFacade>.Instance.CheckLogIn();
+      StoryScene.Settle();
+
+      Assert.Equal(3, Application.ExternalCalls.FindAll(c => c == "DebugLog(************ PRE BALANCE *********************)").Count);
+      Assert.Contains("DebugLog(----------Failed to get ballance)", Application.ExternalCalls);
+      Assert.Equal(3, Application.ExternalCalls.FindAll(c => c == "DebugLog(----------------getting friendship list..)").Count);
+      Assert.Contains("DebugError(--------------------------Friend Avatar data failed)", Application.ExternalCalls);
+      Assert.True(Facades<UserAccountFacade>.Instance.hasCompleted);
+    }
   }
 }
