@@ -188,8 +188,7 @@ public class LegoAPI
         GetFriendshipList(new ReturnFunction(OnGetFriendshipListSuccess), new ReturnFunction(OnGetFriendshipListFail));
     }
     /// <summary>
-    /// Parsed lazily from xmlStringLoaded and cached. Because the cache is never cleared here, a
-    /// later load of the common slot does not change what this returns once it has been read.
+    /// Parsed lazily from xmlStringLoaded and cached until the next load of the common slot.
     /// </summary>
     public System.Xml.XmlDocument loadedCommonXml
     {
@@ -201,12 +200,12 @@ public class LegoAPI
                 // With a null resolver, LoadXml does not fetch external DTDs or entities.
                 _loadedCommonXml.XmlResolver = null;
                 // Entity references are unescaped before parsing because the stored text arrives
-                // escaped. "&amp;" is replaced first, so "&amp;lt;" turns into "<" rather than the
-                // literal text "&lt;".
-                string myStr = xmlStringLoaded.Replace("&amp;", "&")
-                    .Replace("&lt;", "<")
+                // escaped. "&amp;" is replaced last, so "&amp;lt;" turns into the literal text
+                // "&lt;" rather than "<".
+                string myStr = xmlStringLoaded.Replace("&lt;", "<")
                     .Replace("&gt;", ">")
-                    .Replace("&quot;", "\"");
+                    .Replace("&quot;", "\"")
+                    .Replace("&amp;", "&");
                 _loadedCommonXml.LoadXml(myStr);
             }
             return _loadedCommonXml;
@@ -221,10 +220,10 @@ public class LegoAPI
             {
                 _loadedGameXml = new System.Xml.XmlDocument();
                 _loadedGameXml.XmlResolver = null;
-                string myStr = xmlStringGameLoaded.Replace("&amp;", "&")
-                    .Replace("&lt;", "<")
+                string myStr = xmlStringGameLoaded.Replace("&lt;", "<")
                     .Replace("&gt;", ">")
-                    .Replace("&quot;", "\"");
+                    .Replace("&quot;", "\"")
+                    .Replace("&amp;", "&");
                 _loadedGameXml.LoadXml(myStr);
             }
             return _loadedGameXml;
@@ -232,8 +231,7 @@ public class LegoAPI
     }
 
     /// <summary>
-    /// Built from the common slot string only and cached the same way, so it is built from the
-    /// first common load that gets read.
+    /// Built from the common slot string only and cached the same way.
     /// </summary>
     public TorroNor.Neuron loadedDataNeuronHierarchy
     {
@@ -679,10 +677,13 @@ public class LegoAPI
             if (isLoadCommon)
             {
                 xmlStringLoaded = string.Empty;
+                _loadedCommonXml = null;
+                _loadedDataNeuronHierarchy = null;
             }
             else
             {
                 xmlStringGameLoaded = string.Empty;
+                _loadedGameXml = null;
             }
         }
         else
@@ -692,10 +693,13 @@ public class LegoAPI
                 // The returned fragment is wrapped in a single root element so it can be parsed as
                 // one XML document. For example, "<a/><b/>" becomes "<save><a/><b/></save>".
                 xmlStringLoaded = "<save>" + eData.getVal("save") + "</save>";
+                _loadedCommonXml = null;
+                _loadedDataNeuronHierarchy = null;
             }
             else
             {
                 xmlStringGameLoaded = "<save>" + eData.getVal("save") + "</save>";
+                _loadedGameXml = null;
             }
         }
 
@@ -1003,10 +1007,10 @@ public class LegoAPI
 
             // Each entry is unescaped the same way as the save strings, then only logged. xmlDoc
             // stays unused.
-            string myStr = data.Replace("&amp;", "&")
-            .Replace("&lt;", "<")
+            string myStr = data.Replace("&lt;", "<")
             .Replace("&gt;", ">")
-            .Replace("&quot;", "\"");
+            .Replace("&quot;", "\"")
+            .Replace("&amp;", "&");
             Debug.Log("FriendData [" + myStr + "]");
         }
 

@@ -259,5 +259,28 @@ namespace Tests.LUFAPI {
       Assert.Contains("DebugError(--------------------------Friend Avatar data failed)", Application.ExternalCalls);
       Assert.True(Facades<UserAccountFacade>.Instance.hasCompleted);
     }
+
+    [Fact]
+    public void ASavesEscapedTextIsUnescapedOnceAndALaterLoadReplacesWhatWasParsed() {
+      server.SetState("tester", "common", "0", "0", "<save>" + SecurityElement.Escape("<name>I &lt;3 pets</name>") + "</save>");
+      server.SetState("tester", "parlour", "0", "0", "<save><Completed>true</Completed></save>");
+      Menu();
+      Engine.Step(Player.FRAME);
+      Facades<UserAccountFacade>.Instance.CheckLogIn();
+      StoryScene.Settle();
+      LegoAPI api = LegoAPI.Instance;
+      Assert.Equal("I <3 pets", api.loadedCommonXml.InnerText);
+      Assert.Equal("true", api.loadedGameXml.InnerText);
+
+      server.SetState("tester", "common", "0", "0", "<save><avatar><name>Bob</name></avatar></save>");
+      server.SetState("tester", "parlour", "0", "0", "<save><FreestylePets>Cat</FreestylePets></save>");
+      api.LoadCommonGame(null, null);
+      StoryScene.Settle();
+      api.LoadParlourGame(null, null);
+      StoryScene.Settle();
+      Assert.Equal("Bob", api.loadedCommonXml.InnerText);
+      Assert.Equal("Bob", api.loadedDataNeuronHierarchy.getText("avatar/name"));
+      Assert.Equal("Cat", api.loadedGameXml.InnerText);
+    }
   }
 }
