@@ -188,7 +188,7 @@ public class GUIFont : Neuron
 
 	        // Ports are handed out one per font in load order, starting at the value given to
 	        // StaticInitialise; a negative start disables the uplink facade entirely.
-	        if (_nextLinkFacadePort > -1) 
+	        if (_nextLinkFacadePort > -1 && _pRootFontNeuron != null) 
 			{
 				_linkFacadePort = _nextLinkFacadePort++;
 				_pRootFontNeuron.add("<UplinkFacade name=\"" + NodeName(XML_NODE.UPLINK_FACADE) + "\" port=\"" + _linkFacadePort + "\"/>");
@@ -412,11 +412,13 @@ public class GUIFont : Neuron
             // line, and FormatSpriteBlock removes trailing newlines.
             if (pos != last && gfsd._charId == '\n')
             {
+                gfsd._lineNumber = lineNumber;
                 xOffset = 0.0f;
                 yOffset -= lineHeight;
                 lineNumber++;
                 lineBreakPos = -1;
 
+                pos++;
                 continue;
             }
             
