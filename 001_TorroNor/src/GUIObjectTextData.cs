@@ -139,8 +139,8 @@ public class GUIObjectTextData
 
     /// <summary>
     /// Reading MeshRenderer.material makes a per-renderer copy; storing it back as sharedMaterial
-    /// lets alpha changes affect only this text. This runs once per build until the next rebuild
-    /// resets the flag.
+    /// lets alpha changes affect only this text, and the text style holds the copy in place of the
+    /// shared material. This runs once per build until the next rebuild resets the flag.
     /// </summary>
     private void MakeMaterialUnique()
     {
@@ -156,8 +156,19 @@ public class GUIObjectTextData
             return;
         }
 
+        GUITextStyle textStyle = _parentGuiObject.GetTextStyleRef();
+        if(textStyle != null)
+        {
+            textStyle.RemoveMaterial(mr.sharedMaterial);
+        }
+
         _textMaterial = mr.material;
         mr.sharedMaterial = _textMaterial;
+
+        if(textStyle != null)
+        {
+            textStyle.AddMaterial(_textMaterial);
+        }
 
         _materialIsUnique = true;
     }
@@ -191,16 +202,25 @@ public class GUIObjectTextData
 
     /// <summary>
     /// Removes the material from the text style before destroying the block so the style's count
-    /// stays in step with AddMaterial.
+    /// stays in step with AddMaterial; the block's mesh and any unique material go with it. A block
+    /// built from an empty string has no renderer.
     /// </summary>
     public void Deinitialise()
     {
         if(_textGameObject)
         {
             GUITextStyle textStyle = _parentGuiObject.GetTextStyleRef();
-            if(textStyle != null)
+            if(_textGameObject.renderer != null)
             {
-                textStyle.RemoveMaterial(_textGameObject.renderer.sharedMaterial);
+                if(textStyle != null)
+                {
+                    textStyle.RemoveMaterial(_textGameObject.renderer.sharedMaterial);
+                }
+                UnityEngine.Object.DestroyImmediate(_textGameObject.GetComponent<MeshFilter>().mesh);
+                if(_materialIsUnique)
+                {
+                    UnityEngine.Object.DestroyImmediate(_textMaterial);
+                }
             }
 
             UnityEngine.Object.DestroyImmediate(_textGameObject);
@@ -221,7 +241,7 @@ public class GUIObjectTextData
     {
         SetFlag(GUITextFlags.RefreshRequested, true);
 
-        if(changePath.Contains("bounds") || changePath.Contains("anchor"))
+        if(changePath.Contains("bounds") || changePath.Contains("anchor") || changePath.Contains("colour"))
         {
             SetFlag(GUITextFlags.ForceFullRefresh, true);
         }
@@ -313,8 +333,9 @@ public class GUIObjectTextData
     }
 
     /// <summary>
-    /// Exits early when reloaded data is unchanged; a fitting request takes priority over a
-    /// rebuild, and rotation only runs when nothing else was asked for.
+    /// Exits early when reloaded data is unchanged and no bounds, anchor or colour change forced a
+    /// full refresh; a fitting request takes priority over a rebuild, and rotation only runs when
+    /// nothing else was asked for.
     /// </summary>
     private void RefreshImpl()
     {
@@ -322,7 +343,7 @@ public class GUIObjectTextData
 
         bool dataChanged = LoadDataFromNeuronTree();
 
-        if(!dataChanged)
+        if(!dataChanged && !CheckFlag(GUITextFlags.ForceFullRefresh))
         {
             SetFlag(GUITextFlags.IsRefreshing, false);
             return;
@@ -574,6 +595,22 @@ public class GUIObjectTextData
             return false;
         }
        
+        // The old block's material leaves the text style, and its mesh and any unique material are
+        // destroyed, before the block itself goes.
+        GUITextStyle textStyle = _parentGuiObject.GetTextStyleRef();
+        if(_textGameObject != null && _textGameObject.renderer != null)
+        {
+            if(textStyle != null)
+            {
+                textStyle.RemoveMaterial(_textGameObject.renderer.sharedMaterial);
+            }
+            GameObject.DestroyImmediate(_textGameObject.GetComponent<MeshFilter>().mesh);
+            if(_materialIsUnique)
+            {
+                GameObject.DestroyImmediate(_textMaterial);
+            }
+        }
+
         // In play mode Destroy is deferred to the end of the frame, so the old block still exists
         // while the new one is built; in the editor DestroyImmediate is used because deferred
         // destruction is not available there. A null _textGameObject is passed on the first build.
@@ -660,8 +697,6 @@ public class GUIObjectTextData
                 Debug.LogError("GUIObjectTextData::CreateInGameTextBlock Could not Load Gradient: " + _gradientTextureName);
             }
         }
-
-        GUITextStyle textStyle = _parentGuiObject.GetTextStyleRef();
 
         // local search extents to be used in spriteposition hit testing...
         float minx = float.MaxValue;
@@ -781,16 +816,16 @@ public class GUIObjectTextData
             {
                 vertIndex -= 4;
 
-                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x,
+                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x + _textGameObject.transform.position.x,
                                                                                                  verts[vertIndex].y + h), h);
                 vertIndex++;
-                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x,
+                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x + _textGameObject.transform.position.x,
                                                                                                  verts[vertIndex].y + h), h);
                 vertIndex++;
-                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x,
+                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x + _textGameObject.transform.position.x,
                                                                                                  verts[vertIndex].y + h), h);
                 vertIndex++;
-                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x,
+                vertColours[vertIndex] = _parentGuiObject.FindVertexColourForPosition(new Vector2(verts[vertIndex].x + _textGameObject.transform.position.x,
                                                                                                  verts[vertIndex].y + h), h);
                 vertIndex++;
             }
@@ -963,6 +998,10 @@ public class GUIObjectTextData
             RenderTexture targetTexture = new RenderTexture((int)(_worldTextBounds.width + 20.0f), (int)(_worldTextBounds.height + 20.0f), 32);
             textBakeCamera.targetTexture = targetTexture;
 
+            if(_bakedText != null)
+            {
+                GameObject.DestroyImmediate(_bakedText);
+            }
             _bakedText = new Texture2D(targetTexture.width, targetTexture.height, TextureFormat.ARGB32, false);
             _bakedText.wrapMode = TextureWrapMode.Clamp;
 
@@ -1008,6 +1047,7 @@ public class GUIObjectTextData
 
             string bakedName = msh.name;
 
+            GameObject.DestroyImmediate(msh);
             msh = new Mesh();
             msh.name = bakedName;
             msh.vertices = verts;
@@ -1034,6 +1074,11 @@ public class GUIObjectTextData
 
         // set material from render facade based on material name...            
         mr.sharedMaterial = Facades<GUIRenderFacade>.Instance.GetSharedGuiMaterial(matName, pageTexture, _shaderName, _gradientTextureName, _font._pFontDistance);
+        // the cached material of a baked block keeps the texture of its first bake
+        if(shouldBake == true)
+        {
+            mr.sharedMaterial.mainTexture = pageTexture;
+        }
 
         // keep track of number of sprite instances per material for multi-channel text
         if(textStyle != null)

@@ -81,4 +81,54 @@ public class TextTests {
 		Assert.Equal("Spielen", play._object.textData.GetLocalisedText());
 		Assert.Equal(28, Verts(play).Length);
 	}
+
+	[Fact]
+	public void LineFeedsAndMovesLayTheTextOutAgain() {
+		GuiScene.Boot();
+		// the font given a line feed glyph, as fonts that hold one have it: no size, no advance
+		List<TorroNor.Neuron> chars = new List<TorroNor.Neuron>();
+		GuiScene.Layout.GetFont(GuiScene.Font)._pRootFontNeuron.getChildren("chars", chars);
+		chars[0].add(@"<char id=""10"" x=""0"" y=""0"" width=""0"" height=""0"" xoffset=""0"" yoffset=""0"" xadvance=""0"" page=""0"" chnl=""15""/>");
+		GUIEd_Screen screen = GuiScene.Screen("MainMenu", s => s.localisationRoot = "MainMenu");
+		GUIEd_Object text = Text(screen, "text", "Play", 200, 100);
+		GuiScene.Start(screen);
+
+		// each line feed starts a line 16 lower: "ab", "cd" and "ef" stand one under another
+		GUIObject o = text._object;
+		o.guiText = "ab\ncd\nef";
+		Assert.Equal(o.GetCharacterPosition(0), o.GetCharacterPosition(3) - new Vector2(0, 16));
+		Assert.Equal(o.GetCharacterPosition(0), o.GetCharacterPosition(6) - new Vector2(0, 32));
+		Assert.Equal(o.GetCharacterPosition(1), o.GetCharacterPosition(7) - new Vector2(0, 32));
+
+		// moving the object moves its text
+		Vector3 at = Block(text).position;
+		o.bounds.xoffset = 300;
+		Assert.Equal(at + new Vector3(200, 0, 0), Block(text).position);
+		// a new colour reaches the glyphs, blended across the object: the first glyph's left edge is
+		// 91.5 of 200 pixels from the red top left corner
+		(o.getNeuron("colour/topLeft") as GUIColor).color = Color.red;
+		Assert.Equal(91.5f / 200, Block(text).GetComponent<MeshFilter>().mesh.colors[0].g, 4);
+	}
+
+	[Fact]
+	public void EmptiedAndBakedTextsRebuildAndGo() {
+		GuiScene.Boot();
+		GUIEd_TextStyle style = new GameObject("style").AddComponent<GUIEd_TextStyle>();
+		Resources.Add("style", style.gameObject);
+		GUIEd_Screen screen = GuiScene.Screen("MainMenu", s => s.localisationRoot = "MainMenu");
+		GUIEd_Object styled = Text(screen, "styled", "Play", 200, 50, o => o.textstyle = style);
+		GUIEd_Object baked = Text(screen, "[BAKED]baked", "Play", 200, 50);
+		GuiScene.Start(screen);
+
+		// a styled text emptied, then taken down
+		styled._object.guiText = "";
+		styled._object.Deinitialise();
+		Engine.Step(0.1f);
+		Assert.Empty(styled._object.gameObject.transform.Cast<Transform>());
+
+		// a baked text shows the bake of its current string: 32 (then 64) pixels wide plus 20 of margin
+		Assert.Equal(52, Block(baked).GetComponent<MeshRenderer>().sharedMaterial.mainTexture.width);
+		baked._object.guiText = "Shop";
+		Assert.Equal(84, Block(baked).GetComponent<MeshRenderer>().sharedMaterial.mainTexture.width);
+	}
 }
