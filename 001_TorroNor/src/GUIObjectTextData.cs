@@ -1087,10 +1087,11 @@ public class GUIObjectTextData
             textStyle.ConfigureShaders();
         }
 
-        // Fitting and rotation are reapplied after every rebuild because the new game object
-        // starts at unit scale and no rotation.
+        // Fitting, rotation and visibility are reapplied after every rebuild because the new game
+        // object starts at unit scale, with no rotation, and active.
         RefreshFitting();
         RefreshRotation();
+        _textGameObject.SetActiveRecursively(_active);
 
         return HasCharacterGameObjects();
     }

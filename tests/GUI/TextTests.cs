@@ -111,7 +111,7 @@ public class TextTests {
 	}
 
 	[Fact]
-	public void EmptiedAndBakedTextsRebuildAndGo() {
+	public void HiddenEmptiedAndBakedTextsRebuildAndGo() {
 		GuiScene.Boot();
 		GUIEd_TextStyle style = new GameObject("style").AddComponent<GUIEd_TextStyle>();
 		Resources.Add("style", style.gameObject);
@@ -119,6 +119,11 @@ public class TextTests {
 		GUIEd_Object styled = Text(screen, "styled", "Play", 200, 50, o => o.textstyle = style);
 		GUIEd_Object baked = Text(screen, "[BAKED]baked", "Play", 200, 50);
 		GuiScene.Start(screen);
+
+		// a hidden text stays hidden when its string changes
+		styled._object.visible = false;
+		styled._object.guiText = "Shop";
+		Assert.False(Block(styled).gameObject.active);
 
 		// a styled text emptied, then taken down
 		styled._object.guiText = "";
