@@ -20,6 +20,15 @@ public class StagingTests {
 	static Pet PetOf(string name) { return GameObject.Find("Games Maker/Pets/" + name).GetComponent<Pet>(); }
 	// as Unity's == on vectors: within 1e-5
 	static void Near(Vector3 expected, Vector3 actual) { Assert.True(expected == actual, expected.x + "," + expected.y + "," + expected.z + " != " + actual.x + "," + actual.y + "," + actual.z); }
+
+	// four carousel items named after pets, each with a renderer to show or hide
+	static GameObject[] PetItems() {
+		return new[] { "Cat", "Dog", "Deer", "Rabbit" }.Select(n => {
+			GameObject item = new GameObject(n);
+			item.AddComponent<MeshRenderer>();
+			return item;
+		}).ToArray();
+	}
 	static void Send(string message, params string[] args) { Facades<GameItemFacade>.Instance.SendMessage("Games Maker", message, args); }
 
 	[Fact]
@@ -179,11 +188,7 @@ public class StagingTests {
 	public void ACarouselSlidesInAndTurnsToItsSelectedItem() {
 		Engine.Reset();
 		Carousel carousel = new GameObject("Carousel").AddComponent<Carousel>();
-		carousel.initialItems = new[] { "Cat", "Dog", "Deer", "Rabbit" }.Select(n => {
-			GameObject item = new GameObject(n);
-			item.AddComponent<MeshRenderer>();
-			return item;
-		}).ToArray();
+		carousel.initialItems = PetItems();
 		Engine.Step(0.1f);
 		MeshRenderer[] shown = carousel.GetComponentsInChildren<MeshRenderer>();
 		Assert.Equal(Vector3.up * 4, carousel.transform.position);
@@ -213,11 +218,7 @@ public class StagingTests {
 		Engine.Reset();
 		Carousel carousel = new GameObject("Carousel").AddComponent<Carousel>();
 		carousel.startHidden = false;
-		carousel.initialItems = new[] { "Cat", "Dog", "Deer", "Rabbit" }.Select(n => {
-			GameObject item = new GameObject(n);
-			item.AddComponent<MeshRenderer>();
-			return item;
-		}).ToArray();
+		carousel.initialItems = PetItems();
 		Engine.Step(0.1f);
 		carousel.transform.localScale = Vector3.one * 2; // grown once started: its items with it
 		carousel.Show();
